@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 
 namespace rensaRen.Products
 {

@@ -69,5 +69,35 @@ namespace rensaRen.Web.Dto.Enums
         /// Система команд для AutoCAD Electric
         /// </summary>
         ElectricCore,
+
+        /// <summary>
+        /// Конфигуратор
+        /// </summary>
+        Configurator,
+
+        /// <summary>
+        /// Рабочие файлы для AutoCAD
+        /// </summary>
+        ExtAutocadDlls,
+
+        /// <summary>
+        /// Рабочие файлы для Revit
+        /// </summary>
+        ExtRevitDlls,
+
+        /// <summary>
+        /// Рабочие файлы для Renga
+        /// </summary>
+        ExtRengaDlls,
+
+        /// <summary>
+        /// Данные
+        /// </summary>
+        Data,
+
+        /// <summary>
+        /// База блоков DwgBase
+        /// </summary>
+        DwgBase,
     }
 }
