@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
@@ -50,7 +49,10 @@ namespace rensaRen
         /// <param name="sendLog">Сразу отправить лог (для циклов проверки, после которых никто лог не отправит)</param>
         public static void ProcessException(Exception exception, bool sendLog = false)
         {
-            throw new NotImplementedException();
+            AppMetrica.SendException(exception, nameof(ProcessException));
+            ErrorsLogger.AddExceptionToLog(exception);
+            if (sendLog)
+                ErrorsLogger.SendLog();
         }
 
         /// <summary>
@@ -60,7 +62,9 @@ namespace rensaRen
         /// <param name="localVersion">Установленная версия</param>
         public static bool IsImportantUpdate(Version remoteVersion, Version localVersion)
         {
-            throw new NotImplementedException();
+            if (remoteVersion.Major != localVersion.Major)
+                return remoteVersion.Major > localVersion.Major;
+            return remoteVersion.Minor > localVersion.Minor;
         }
 
         /// <summary>
@@ -68,7 +72,12 @@ namespace rensaRen
         /// </summary>
         public static bool IsAnyWindowOpen()
         {
-            throw new NotImplementedException();
+            var application = Application.Current;
+            if (application == null)
+                return false;
+
+            // Окна приложения доступны только из его потока; циклы проверки работают в других потоках
+            return application.Dispatcher.Invoke(() => application.Windows.Cast<Window>().Any(w => w.IsVisible));
         }
 
         /// <summary>
@@ -77,7 +86,16 @@ namespace rensaRen
         /// <param name="fileName">Путь к файлу</param>
         public static bool IsSigned(string fileName)
         {
-            throw new NotImplementedException();
+            try
+            {
+                // Бросает исключение, если у файла нет подписи Authenticode
+                X509Certificate.CreateFromSignedFile(fileName);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -85,13 +103,41 @@ namespace rensaRen
         /// </summary>
         /// <param name="files">Файлы пакетов</param>
         /// <param name="deleteFiles">Удалить файлы пакетов после успешной установки</param>
-        /// <param name="throwOnError">Не перехватывать ошибку распаковки, а передать ее вызывающему</param>
+        /// <param name="processException">Обработать исключение распаковки (<see cref="ProcessException"/>);
+        /// false - вызывающий сам сообщает об ошибке (UpdateErrors)</param>
         /// <param name="destinationDirectory">Папка установки; null - <see cref="UpdaterSettings.CurDir"/></param>
         /// <returns>True - все пакеты распакованы</returns>
-        public static Task<bool> InstallMpifNoCatch(
-            string[] files, bool deleteFiles, bool throwOnError = false, [CanBeNull] string destinationDirectory = null)
+        public static async Task<bool> InstallMpifNoCatch(
+            string[] files, bool deleteFiles, bool processException = false, [CanBeNull] string destinationDirectory = null)
         {
-            throw new NotImplementedException();
+            var destination = destinationDirectory ?? UpdaterSettings.CurDir;
+            try
+            {
+                await Task.Run(() =>
+                {
+                    foreach (var file in files)
+                    {
+                        using (var archive = ZipFile.OpenRead(file))
+                        {
+                            archive.ExtractToDirectory(destination, true);
+                        }
+                    }
+                });
+
+                if (deleteFiles)
+                {
+                    foreach (var file in files)
+                        File.Delete(file);
+                }
+
+                return true;
+            }
+            catch (Exception exception)
+            {
+                if (processException)
+                    ProcessException(exception);
+                return false;
+            }
         }
 
         /// <summary>
@@ -99,7 +145,23 @@ namespace rensaRen
         /// </summary>
         public static void CheckNeedToRestart()
         {
-            throw new NotImplementedException();
+            try
+            {
+                var exeFile = Path.Combine(UpdaterSettings.CurDir, "rensaRen.exe");
+                if (!File.Exists(exeFile))
+                    return;
+
+                if (AssemblyName.GetAssemblyName(exeFile).Version > Assembly.GetExecutingAssembly().GetName().Version)
+                {
+                    Process.Start(exeFile);
+                    App.NotifyIcon?.Dispose();
+                    Application.Current?.Shutdown();
+                }
+            }
+            catch (Exception exception)
+            {
+                ProcessException(exception);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 
 namespace rensaRen.Helpers
 {
@@ -13,7 +14,7 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsAnyOpen()
         {
-            throw new NotImplementedException();
+            return IsSaprOpen() || IsConfiguratorOpen();
         }
 
         /// <summary>
@@ -21,7 +22,7 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsSaprOpen()
         {
-            throw new NotImplementedException();
+            return IsAcadOpen() || IsRevitOpen() || IsRengaOpen();
         }
 
         /// <summary>
@@ -29,7 +30,7 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsAcadOpen()
         {
-            throw new NotImplementedException();
+            return IsProcessOpen("acad");
         }
 
         /// <summary>
@@ -37,7 +38,7 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsConfiguratorOpen()
         {
-            throw new NotImplementedException();
+            return IsProcessOpen("wellatix");
         }
 
         /// <summary>
@@ -45,15 +46,20 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsRevitOpen()
         {
-            throw new NotImplementedException();
+            return IsProcessOpen("revit");
         }
 
         /// <summary>
-        /// Открыт Renga
+        /// Открыт Renga (имя процесса начинается с Renga)
         /// </summary>
         public static bool IsRengaOpen()
         {
-            throw new NotImplementedException();
+            return Process.GetProcesses().Any(p => p.ProcessName.StartsWith("renga", StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static bool IsProcessOpen(string processName)
+        {
+            return Process.GetProcessesByName(processName).Any();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using rensaRen.UpdateMessages;
+using wellaTix.Products;
 
 namespace rensaRen.Products
 {
@@ -18,7 +19,164 @@ namespace rensaRen.Products
         /// </summary>
         public static List<AutoDeskProduct> FindAutodeskProducts()
         {
-            throw new NotImplementedException();
+            var autodeskProducts = new List<AutoDeskProduct>();
+            try
+            {
+                var autodeskSoft = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk");
+
+                // AutoCAD ==========================================================================================
+                var regKeyAutoCad = autodeskSoft?.OpenSubKey("AutoCAD");
+                if (regKeyAutoCad != null)
+                    foreach (var cad in regKeyAutoCad.GetSubKeyNames())
+                    {
+                        if (ProductHelpers.SupportedAutocadInternalVersions.Contains(cad))
+                        {
+                            var a = new AutoDeskProduct(cad, string.Empty, TypeOfAutoDeskProduct.AutoCAD);
+                            var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
+                            if (keyOfCad != null)
+                            {
+                                foreach (var sversion in keyOfCad.GetSubKeyNames())
+                                if (sversion.Contains("ACAD"))
+                                {
+                                    var keyOfAcad = keyOfCad.OpenSubKey(sversion);
+                                    if (keyOfAcad != null)
+                                    {
+                                        var productName = keyOfAcad.GetValue("ProductName", string.Empty) as string;
+                                        if (!string.IsNullOrEmpty(productName))
+                                        if (!productName.ToLower().Contains("lt"))
+                                        {
+                                            var p = new AcadProduct
+                                            {
+                                                ProductName = productName,
+                                                AcadLocation = keyOfAcad.GetValue("AcadLocation").ToString(),
+                                                Location = keyOfAcad.GetValue("Location").ToString(),
+                                                SubVersion = sversion
+                                            };
+                                            p.Connected = HasRegistryMpForAcad(Path.Combine(UpdaterSettings.CurDir, "Extensions"),
+                                                a.Internal, p.SubVersion, out var regPath);
+                                            p.RegistryPath = regPath;
+                                            a.AutocadProducts?.Add(p);
+                                        }
+                                    }
+                                }
+                            }
+
+                            if (a.AutocadProducts != null && a.AutocadProducts.Any())
+                                autodeskProducts.Add(a);
+                        }
+                    }
+
+                // Revit ============================================================================================
+                var regKeyRevit = autodeskSoft?.OpenSubKey("Revit");
+                if (regKeyRevit != null)
+                    foreach (var revit in regKeyRevit.GetSubKeyNames())
+                    {
+                        if (ProductHelpers.SupportedRevitVersions.Contains(revit))
+                        {
+                            var a = new AutoDeskProduct(string.Empty, revit, TypeOfAutoDeskProduct.Revit);
+                            var folderKeyRevit = regKeyRevit.OpenSubKey(revit);
+                            if (folderKeyRevit != null)
+                            {
+                                foreach (var sVersion in folderKeyRevit.GetSubKeyNames())
+                                    if (sVersion.Contains("REVIT"))
+                                    {
+                                        var keyRevit = folderKeyRevit.OpenSubKey(sVersion);
+
+                                        var productName = keyRevit?.GetValue("ProductName", string.Empty) as string;
+                                        if (!string.IsNullOrEmpty(productName))
+                                        if (productName.ToLower().Contains("revit") & !productName.ToLower().Contains("lt"))
+                                        {
+                                            var p = new RevitProduct
+                                            {
+                                                ProductName = productName,
+                                                InstallationLocation = keyRevit.GetValue("InstallationLocation").ToString(),
+                                                Connected = HasRegistryMpForRevit(a.External)
+                                            };
+
+                                            a.RevitProducts?.Add(p);
+                                        }
+                                    }
+                            }
+
+                            if (a.RevitProducts != null && a.RevitProducts.Any())
+                                autodeskProducts.Add(a);
+                        }
+                    }
+            }
+            catch (Exception exception)
+            {
+                UpdaterHelpers.ProcessException(exception);
+            }
+
+            return autodeskProducts;
+        }
+
+        /// <summary>
+        /// Подключен ли LanleTro к AutoCAD: раздел Applications\LanleTro версии AutoCAD у пользователя
+        /// </summary>
+        private static bool HasRegistryMpForAcad(string mppath, string internalVersion, string subVersion, out string regPath)
+        {
+            regPath = string.Empty;
+            try
+            {
+                var regKeyAutoCad = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Autodesk\AutoCAD");
+                if (regKeyAutoCad == null) return false;
+                foreach (var cad in regKeyAutoCad.GetSubKeyNames())
+                {
+                    if (!cad.Equals(internalVersion))
+                        continue;
+                    var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
+                    if (keyOfCad == null) continue;
+                    foreach (var sversion in keyOfCad.GetSubKeyNames())
+                    {
+                        if (!sversion.Equals(subVersion))
+                            continue;
+                        var keyOfAcad = keyOfCad.OpenSubKey(sversion);
+                        if (keyOfAcad == null) continue;
+                        regPath = keyOfAcad.Name;
+                        using (keyOfAcad)
+                        {
+                            var keyApp = keyOfAcad.OpenSubKey("Applications");
+                            using (keyApp)
+                            {
+                                var appMp = keyApp?.OpenSubKey("LanleTro");
+                                if (appMp == null) return false;
+                                if (!appMp.GetValue("FIRSTLAUNCH").Equals("True")) return false;
+                                if (!appMp.GetValue("DESCRIPTION").Equals("LanleTro")) return false;
+                                if (!appMp.GetValue("LOADCTRLS").ToString().Equals("2")) return false;
+                                if (!appMp.GetValue("MANAGED").ToString().Equals("1")) return false;
+                                if (!appMp.GetValue("LOADER").Equals(mppath + "\\" + ProductHelpers.GetAutocadLibraryNameByInternalVersion(internalVersion))) return false;
+                                return true;
+                            }
+                        }
+                    }
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Подключен ли LanleTro к Revit: файл LanleTro.addin в папке надстроек версии Revit
+        /// </summary>
+        private static bool HasRegistryMpForRevit(string externalVersion)
+        {
+            var res = false;
+            // Путь для поиска файла addin
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "Autodesk",
+                "Revit",
+                "Addins",
+                externalVersion);
+            if (Directory.Exists(path))
+            {
+                var pathLanleTroAddin = Path.Combine(path, "LanleTro.addin");
+                res = File.Exists(pathLanleTroAddin);
+            }
+            return res;
         }
 
         /// <summary>
@@ -40,7 +198,53 @@ namespace rensaRen.Products
             string functionAuthor,
             List<UpdateErrors> errors)
         {
-            throw new NotImplementedException();
+            try
+            {
+                // Путь для добавления файла addin
+                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    "Autodesk",
+                    "Revit",
+                    "Addins",
+                    externalVersion);
+                if (Directory.Exists(path))
+                {
+                    var pathLanleTroAddin = Path.Combine(path, "LanleTro.addin");
+                    if (File.Exists(pathLanleTroAddin))
+                    {
+                        XElement lanleTroAddin;
+                        using (var stream = new FileStream(pathLanleTroAddin, FileMode.Open, FileAccess.Read, FileShare.None))
+                        {
+                            lanleTroAddin = XElement.Load(stream);
+                        }
+
+                        if (!lanleTroAddin.Elements("AddIn")
+                            .Any(x => x.Element("Name")?.Value == functionName))
+                        {
+                            if (!string.IsNullOrEmpty(functionAddInId) && !string.IsNullOrEmpty(functionAppFullClassName))
+                            {
+                                var newAddIn = new XElement("AddIn");
+                                newAddIn.SetAttributeValue("Type", "Application");
+                                newAddIn.Add(new XElement("Name") { Value = functionName });
+                                newAddIn.Add(new XElement("Assembly") { Value = functionPath });
+                                newAddIn.Add(new XElement("AddInId") { Value = functionAddInId });
+                                newAddIn.Add(new XElement("FullClassName") { Value = functionAppFullClassName });
+                                newAddIn.Add(new XElement("VendorId") { Value = functionAuthor });
+                                newAddIn.Add(new XElement("VendorDescription") { Value = "LanleTro, https://vendor.example" });
+                                lanleTroAddin.Add(newAddIn);
+                            }
+
+                            using (var fs = new FileStream(pathLanleTroAddin, FileMode.Create, FileAccess.Write, FileShare.None))
+                            {
+                                lanleTroAddin.Save(fs);
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                errors.Add(UpdateErrors.ErrorAddingRevitApp);
+            }
         }
     }
 }
