@@ -24,12 +24,11 @@ namespace rensaRen
                     var webproxy = new WebProxy();
 
                     var proxyAddress = RegistryUtils.GetValue(ProxySettingsAdress);
-                    string adress = proxyAddress + ":" + RegistryUtils.GetValue(ProxySettingsPort);
+                    string adress = (proxyAddress.Contains("://") ? "" : "http://") + proxyAddress + ":" + RegistryUtils.GetValue(ProxySettingsPort);
                     if (!string.IsNullOrEmpty(proxyAddress))
                     {
                         webproxy.Address = new Uri(adress);
                         webproxy.BypassProxyOnLocal = true;
-                        webproxy.BypassList = new[] { "https", "http" };
 
                         var login = RegistryUtils.GetValue(ProxySettingsLogin);
                         var password = RegistryUtils.GetValue(ProxySettingsPassword);

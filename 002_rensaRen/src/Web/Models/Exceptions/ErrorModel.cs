@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Web.Models.Exceptions
+namespace rensaRen.Web.Models.Exceptions
 {
     /// <summary>Stores the error</summary>
     public class ErrorModel
