@@ -8,7 +8,7 @@ namespace rensaRen.Updaters
     using System.Linq;
     using System.Windows;
     using System.Windows.Threading;
-    using Annotations;
+    using JetBrains.Annotations;
     using Helpers;
     using Hardcodet.Wpf.TaskbarNotification;
     using Products;

@@ -7,7 +7,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 using rensaRen.Helpers;
 using rensaRen.Products;
 using rensaRen.Web;

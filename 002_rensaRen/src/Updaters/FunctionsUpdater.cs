@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Xaml;
