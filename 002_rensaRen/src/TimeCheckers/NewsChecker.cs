@@ -55,8 +55,8 @@ namespace rensaRen.TimeCheckers
         }
 
         /// <summary>
-        /// Returns -1 on error, 2 when there is nothing new, 1 after showing one item when the feed
-        /// had several, and 0 when it had exactly one.
+        /// Returns -1 on error, 0 when the feed is empty, 2 when every item is shown, and 1 after
+        /// showing one item when the feed had several.
         /// </summary>
         private async Task<int> CheckForNewsAsync()
         {
@@ -81,7 +81,7 @@ namespace rensaRen.TimeCheckers
                         {
                             var news = await apiClient.GetNewsAsync(DateTime.Now);
                             if (!news.Any())
-                                return 2;
+                                return 0;
 
                             // Only the first unseen item is shown on each pass. Any others wait
                             // for later iterations.
@@ -91,10 +91,7 @@ namespace rensaRen.TimeCheckers
                             if (newsItem == null || currentDispatcher == null)
                                 return 2;
 
-                            // The id is cast to int before being turned into a string. Ids beyond
-                            // the int range would differ from the long value used in the shown-id
-                            // check.
-                            var strId = Convert.ToString((int)newsItem.Id);
+                            var strId = Convert.ToString(newsItem.Id);
                             if (newsItem.Resource.Equals("site"))
                             {
                                 await currentDispatcher.BeginInvoke(new Action(() =>
@@ -116,7 +113,7 @@ namespace rensaRen.TimeCheckers
 
                             // An item with a resource other than "site" or "vk" is not shown, but
                             // the status is still returned.
-                            return news.Count > 1 ? 1 : 0;
+                            return news.Count > 1 ? 1 : 2;
                         }
                     }
                 }

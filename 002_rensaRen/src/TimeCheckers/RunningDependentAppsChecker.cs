@@ -35,10 +35,8 @@ namespace rensaRen.TimeCheckers
                                 await currentDispatcher.BeginInvoke(new Action(() =>
                                 {
                                     App.NotifyIcon.Icon = Properties.Resources.iconOff;
-                                    // Both lines test the same condition. When it is true, the
-                                    // second assignment overwrites the first, so msg4 is shown.
                                     if (DependencyAppsWorkStatus.IsSaprOpen()) App.NotifyIcon.ToolTipText = Language.GetItem("AutoUpdater", "msg3");
-                                    if (DependencyAppsWorkStatus.IsSaprOpen()) App.NotifyIcon.ToolTipText = Language.GetItem("AutoUpdater", "msg4");
+                                    if (DependencyAppsWorkStatus.IsConfiguratorOpen()) App.NotifyIcon.ToolTipText = Language.GetItem("AutoUpdater", "msg4");
                                 }));
                             }
                             else

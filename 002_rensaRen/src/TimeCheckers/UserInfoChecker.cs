@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 using rensaRen.Helpers;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
