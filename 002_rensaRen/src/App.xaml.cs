@@ -34,7 +34,7 @@ namespace rensaRen
 
             // Значок в трее
             NotifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
-            NotifyIcon.Icon = rensaRen.Properties.Resources.iconOn;
+            NotifyIcon.Icon = Properties.Resources.iconOn;
             NotifyIcon.ToolTipText = Language.GetItem(LangItem, "tt5");
             NotifyIcon.TrayMouseDoubleClick += NotifyIcon_OnTrayMouseDoubleClick;
 
