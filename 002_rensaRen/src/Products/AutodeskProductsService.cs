@@ -112,6 +112,37 @@ namespace rensaRen.Products
         }
 
         /// <summary>
+        /// Поиск установленных редакций Renga (разделы удаления программ с ключами <see cref="ProductHelpers.RengaKeys"/>)
+        /// </summary>
+        public static List<RengaProduct> FindRengaProducts()
+        {
+            var rengaProducts = new List<RengaProduct>();
+            try
+            {
+                foreach (var rengaKey in ProductHelpers.RengaKeys)
+                {
+                    using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + rengaKey))
+                    {
+                        var location = key?.GetValue("InstallLocation") as string;
+                        if (string.IsNullOrEmpty(location) || !Directory.Exists(location))
+                            continue;
+
+                        rengaProducts.Add(new RengaProduct(location, key.GetValue("DisplayName", "Renga") as string)
+                        {
+                            Connected = File.Exists(Path.Combine(location, "Plugins", "LanleTro", "LanleTro.rndesc"))
+                        });
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                UpdaterHelpers.ProcessException(exception);
+            }
+
+            return rengaProducts;
+        }
+
+        /// <summary>
         /// Подключен ли LanleTro к AutoCAD: раздел Applications\LanleTro версии AutoCAD у пользователя
         /// </summary>
         private static bool HasRegistryMpForAcad(string mppath, string internalVersion, string subVersion, out string regPath)

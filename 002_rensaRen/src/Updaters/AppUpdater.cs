@@ -6,6 +6,7 @@ namespace rensaRen.Updaters
     using System.IO;
     using System.IO.Compression;
     using System.Linq;
+    using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Threading;
     using JetBrains.Annotations;
@@ -90,7 +91,7 @@ namespace rensaRen.Updaters
         /// <summary>
         /// Обновление приложения
         /// </summary>
-        public async void UpdateApps([CanBeNull] ProgressWindow progressWindow)
+        public async Task UpdateApps([CanBeNull] ProgressWindow progressWindow)
         {
             try
             {

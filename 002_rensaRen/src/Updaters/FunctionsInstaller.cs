@@ -14,6 +14,7 @@ using rensaRen.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Web.Dto.Enums;
 using rensaRen.Xaml;
+using RengaProduct = rensaRen.Products.RengaProduct;
 
 namespace rensaRen.Updaters
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
@@ -142,7 +143,7 @@ namespace rensaRen.Updaters
             }
         }
 
-        public async void UpdateFunctions([CanBeNull]ProgressWindow progressWindow)
+        public async Task UpdateFunctions([CanBeNull]ProgressWindow progressWindow)
         {
             try
             {

@@ -130,6 +130,7 @@ namespace rensaRen.Updaters
             try
             {
                 pw = new ProgressWindow { TbProgress = { Text = Language.GetItem(_langItem, "p1") } };
+                pw.Show();
                 pw.Dispatcher?.Invoke(DispatcherPriority.Render, new Action(() => { }));
 
                 var tempFolder = Path.Combine(UpdaterSettings.CurDir, "Temp");
