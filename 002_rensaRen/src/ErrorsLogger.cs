@@ -78,6 +78,7 @@ namespace rensaRen
             {
                 var w = new HtmlException(_htmlExceptionMessage);
                 w.ShowDialog();
+                UpdaterHelpers.IsShowedHtmlExceptionMessage = true;
             }
         }
 
