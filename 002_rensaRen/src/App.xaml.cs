@@ -34,7 +34,7 @@ namespace rensaRen
 
             // Значок в трее
             NotifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
-            NotifyIcon.Icon = Properties.Resources.iconOn;
+            NotifyIcon.Icon = rensaRen.Properties.Resources.iconOn;
             NotifyIcon.ToolTipText = Language.GetItem(LangItem, "tt5");
             NotifyIcon.TrayMouseDoubleClick += NotifyIcon_OnTrayMouseDoubleClick;
 
@@ -119,23 +119,17 @@ namespace rensaRen
             };
             if (ofd.ShowDialog() != true)
                 return;
-            try
+            // Файлы пользователя не удаляются; ошибка распаковки попадает в лог
+            if (await UpdaterHelpers.InstallMpifNoCatch(ofd.FileNames, false, true))
             {
-                if (await UpdaterHelpers.InstallMpifNoCatch(ofd.FileNames, false, true, null))
-                {
-                    MessageBox.Show(
-                        Language.GetItem(LangItem, "msg2") + Environment.NewLine +
-                        string.Join(Environment.NewLine, ofd.FileNames.Select(Path.GetFileName)),
-                        "LanleTro", MessageBoxButton.OK, MessageBoxImage.Information);
-                }
-                else
-                {
-                    MessageBox.Show(Language.GetItem(LangItem, "msg5"), "LanleTro", MessageBoxButton.OK, MessageBoxImage.Error);
-                }
+                MessageBox.Show(
+                    Language.GetItem(LangItem, "msg2") + Environment.NewLine +
+                    string.Join(Environment.NewLine, ofd.FileNames.Select(Path.GetFileName)),
+                    "LanleTro", MessageBoxButton.OK, MessageBoxImage.Information);
             }
-            catch (Exception exception)
+            else
             {
-                UpdaterHelpers.ProcessException(exception);
+                MessageBox.Show(Language.GetItem(LangItem, "msg5"), "LanleTro", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

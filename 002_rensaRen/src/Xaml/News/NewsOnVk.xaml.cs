@@ -19,7 +19,7 @@ namespace rensaRen.Xaml.News
         public NewsOnVk(string id, string url)
         {
             InitializeComponent();
-            TbName.Text = Language.GetItem("AutoUpdater", "msg7");
+            TbName.Text = rensaRen.Language.GetItem("AutoUpdater", "msg7");
             _url = url;
 
             // Запишем в реестр, что новость показана, чтобы больше её не показывать
