@@ -11,7 +11,6 @@ namespace rensaRen.TimeCheckers
     {
         /// <summary>
         /// Waits for a deferred update request and runs it once every dependent app is closed.
-        /// After one run the loop exits, so a later request needs StartLoop again.
         /// </summary>
         public async void StartLoop()
         {
@@ -49,7 +48,6 @@ namespace rensaRen.TimeCheckers
                             // The flag is cleared even when the dispatcher is null and nothing
                             // ran.
                             UpdaterHelpers.UpdateAfterClosing = false;
-                            break;
                         }
                     }
                     catch (Exception exception)
