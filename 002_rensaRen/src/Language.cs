@@ -21,7 +21,7 @@ namespace rensaRen
         public static XDocument CurrentLanguageDocument;
 
         public static readonly string[] RusWebLanguages = { "ru-RU", "be-BY", "kk-KZ", "ky-KZ", "tt-RU", "uk-UA", "Cy-uz-UZ", "Lt-uz-UZ" };
-        private static readonly string LangDir = Path.Combine(UpdaterSettings.CurDir, "Languages");
+        private static string LangDir => Path.Combine(UpdaterSettings.CurDir, "Languages");
 
         /// <summary>
         /// Инициализация. Загружаем последние файлы перевода. Определяем текущий язык

@@ -1,0 +1,241 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Microsoft.Win32;
+using rensaRen;
+using rensaRen.Products;
+using rensaRen.Updaters;
+using rensaRen.Web;
+using rensaRen.Web.Dto;
+using rensaRen.Web.Dto.Enums;
+using Xunit;
+using RengaProduct = rensaRen.Products.RengaProduct;
+
+namespace LanleTro.Tests
+{
+    /// <summary>
+    /// rensaRen's update jobs in a temporary program folder (UpdaterSettings.CurDir), against the LanleTroServer stand-in.
+    /// The classes with a ProgressWindow parameter are driven through their checks, which load under Mono.
+    /// </summary>
+    [Collection("GlobalState")]
+    public class RensaRenUpdaterTests : IClassFixture<ServerFixture>, IDisposable
+    {
+        // Lower case: Mono's registry gives subkey names in lower case, Windows as written.
+        private const string FunctionName = "mpupdatertestfunction";
+        private readonly ServerFixture _server;
+        private readonly string _previousCurDir = UpdaterSettings.CurDir;
+        private readonly XDocument _previousLanguage = Language.CurrentLanguageDocument;
+        private readonly object _previousExtGeneralVersion;
+        private readonly string _previousRevitCui;
+        private readonly string _curDir = Path.Combine(Path.GetTempPath(), "rensaRen_" + Guid.NewGuid().ToString("N"));
+
+        public RensaRenUpdaterTests(ServerFixture server)
+        {
+            _server = server;
+            Directory.CreateDirectory(Path.Combine(_curDir, "Functions"));
+            UpdaterSettings.CurDir = _curDir;
+            Language.CurrentLanguageDocument = XDocument.Parse(
+                "<LanleTro><AutoUpdater><msg9>Available:</msg9><msg13>Installed:</msg13><msg15>Function updates:</msg15>" +
+                "<version>version</version><product>Product</product><function>Function</function>" +
+                "<functionVersion>Function version</functionVersion></AutoUpdater></LanleTro>");
+
+            using (var key = Registry.CurrentUser.CreateSubKey("LanleTro"))
+            {
+                _previousExtGeneralVersion = key.GetValue("ExtGeneralVersion");
+                key.DeleteValue("ExtGeneralVersion", false);
+            }
+
+            using (var key = Registry.CurrentUser.OpenSubKey(@"LanleTro\Adaptation\Revit"))
+                _previousRevitCui = key?.GetValue("Cui") as string;
+        }
+
+        public void Dispose()
+        {
+            UpdaterSettings.CurDir = _previousCurDir;
+            Language.CurrentLanguageDocument = _previousLanguage;
+            Directory.Delete(_curDir, true);
+            var installationDirectory = UpdaterSettings.InstallationDirectory;
+            Directory.Delete(installationDirectory, true);
+            if (!Directory.EnumerateFileSystemEntries(Path.GetDirectoryName(installationDirectory)).Any())
+                Directory.Delete(Path.GetDirectoryName(installationDirectory));
+
+            using (var key = Registry.CurrentUser.CreateSubKey("LanleTro"))
+            {
+                if (_previousExtGeneralVersion != null)
+                    key.SetValue("ExtGeneralVersion", _previousExtGeneralVersion);
+                else
+                    key.DeleteValue("ExtGeneralVersion", false);
+            }
+
+            Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Functions\" + FunctionName, false);
+            if (_previousRevitCui != null)
+                RegistryData.SaveCuiFromXElement("Revit", XElement.Parse(_previousRevitCui));
+            else
+                Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Adaptation\Revit", false);
+            DeleteKeyIfEmpty(@"LanleTro\Functions");
+            DeleteKeyIfEmpty(@"LanleTro\Adaptation");
+        }
+
+        private static void DeleteKeyIfEmpty(string name)
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey(name))
+            {
+                if (key == null || key.ValueCount > 0 || key.SubKeyCount > 0)
+                    return;
+            }
+
+            Registry.CurrentUser.DeleteSubKey(name, false);
+        }
+
+        private static byte[] CreatePackage(string entryName, string content)
+        {
+            using (var memoryStream = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(memoryStream, ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry(entryName).Open()))
+                    writer.Write(content);
+                return memoryStream.ToArray();
+            }
+        }
+
+        private static object GetPrivateField(object instance, string name)
+        {
+            return instance.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(instance);
+        }
+
+        [Fact]
+        public async Task ExtFilesUpdateInstallsPackageAndRecordsVersion()
+        {
+            _server.WriteFile("components.json", "[{\"ComponentType\":10,\"Version\":\"7.2.5.0\"}]");
+            Directory.CreateDirectory(Path.Combine(_server.DataFolder, "extgeneralfiles"));
+            File.WriteAllBytes(Path.Combine(_server.DataFolder, "extgeneralfiles", "ExtGeneralFiles.mpif"),
+                CreatePackage("Extensions/LanleTroAPI.dll", "api"));
+
+            bool installed;
+            using (var apiClient = ApiClient.CreateClient())
+                installed = await new ExtFilesUpdate().UpdateExtGeneralFiles(apiClient);
+
+            Assert.True(installed);
+            Assert.Equal("api", File.ReadAllText(Path.Combine(_curDir, "Extensions", "LanleTroAPI.dll")));
+            using (var key = Registry.CurrentUser.OpenSubKey("LanleTro"))
+                Assert.Equal("7.2.5.0", key.GetValue("ExtGeneralVersion"));
+        }
+
+        [Fact]
+        public async Task ModuleUpdateCheckFindsNewerAutoUpdaterOnly()
+        {
+            var checkUpdates = typeof(ModuleUpdate).GetMethod("CheckUpdates", BindingFlags.NonPublic | BindingFlags.Instance);
+            var running = typeof(ModuleUpdate).Assembly.GetName().Version;
+
+            _server.WriteFile("components.json", "[{\"ComponentType\":0,\"Version\":\"99.0.0.0\"}]");
+            var newer = new ModuleUpdate();
+            using (var apiClient = ApiClient.CreateClient())
+                checkUpdates.Invoke(newer, new object[] { await apiClient.GetAllComponentsAsync() });
+
+            var item = ((IList)GetPrivateField(newer, "_appUpdatesList")).Cast<object>().Single();
+            Assert.Equal("https://lanletro.example/Downloads/AutoUpdater/AutoUpdater_99.0.0.0.mpif", item.GetType().GetProperty("Url").GetValue(item));
+
+            var same = new ModuleUpdate();
+            checkUpdates.Invoke(same, new object[] { new List<ComponentDto> { new ComponentDto { ComponentType = ComponentType.AutoUpdater, Version = running } } });
+            Assert.Empty((IList)GetPrivateField(same, "_appUpdatesList"));
+        }
+
+        [Fact]
+        public async Task InstallMpifExtractsPackageOverCurDirAndFailsOnBrokenOne()
+        {
+            var package = Path.Combine(_curDir, "Function.mpif");
+            File.WriteAllBytes(package, CreatePackage("Functions/Renga/mpFunc/mpFunc.dll", "dll"));
+            var broken = Path.Combine(_curDir, "Broken.mpif");
+            File.WriteAllText(broken, "not a zip");
+
+            Assert.True(await UpdaterHelpers.InstallMpifNoCatch(new[] { package }, true));
+            Assert.Equal("dll", File.ReadAllText(Path.Combine(_curDir, "Functions", "Renga", "mpFunc", "mpFunc.dll")));
+            Assert.False(File.Exists(package));
+
+            Assert.False(await UpdaterHelpers.InstallMpifNoCatch(new[] { broken }, true));
+            Assert.True(File.Exists(broken));
+        }
+
+        [Fact]
+        public void FunctionsUpdaterFindsUpdateByVersionInRegistry()
+        {
+            var file = Path.Combine(_curDir, "Functions", "AutoCAD", FunctionName, FunctionName + "_2019.dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "not an assembly");
+            RegistryData.SaveFunctionData(FunctionName, "True", "AutoCAD", "2019", file, "False", "1.0.0.0");
+            var remote = new List<FunctionDto>
+            {
+                new FunctionDto
+                {
+                    Name = FunctionName, IsPublished = true, ProductFor = ProductFor.AutoCAD, DisplayNameRu = "Функция",
+                    AvailProductExternalVersion = new List<string> { "2019" }, Version = new Version(1, 0, 5, 0)
+                }
+            };
+
+            var functionsUpdater = new FunctionsUpdater(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new UpdateMessage());
+            functionsUpdater.CheckFunctionsUpdates();
+
+            Assert.Single((IList)GetPrivateField(functionsUpdater, "_funcUpdateList"));
+        }
+
+        [Fact]
+        public void FunctionsInstallerOffersRengaFunctionUntilRegistryHoldsIt()
+        {
+            var file = Path.Combine(_curDir, "Functions", "Renga", FunctionName, FunctionName + ".dll");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "dll");
+            var remote = new List<FunctionDto>
+            {
+                new FunctionDto { Name = FunctionName, IsPublished = true, ProductFor = ProductFor.Renga, DisplayNameRu = "Функция", Version = new Version(1, 0, 0, 0) }
+            };
+            var renga = new List<RengaProduct> { new RengaProduct(_curDir, "Renga") };
+
+            var before = new UpdateMessage();
+            new FunctionsInstaller(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new List<AutoDeskProduct>(), renga, before).CheckForNewFunctions();
+            RegistryData.SaveFunctionData(FunctionName, "True", "Renga", string.Empty, file, "False", "1.0.0.0");
+            var after = new UpdateMessage();
+            new FunctionsInstaller(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new List<AutoDeskProduct>(), renga, after).CheckForNewFunctions();
+
+            Assert.True(before.HasImportantUpdates);
+            Assert.False(after.HasImportantUpdates);
+            Assert.True(RegistryData.FunctionFileExistAndOn(FunctionName));
+        }
+
+        [Fact]
+        public void AdaptationReadsBackSavedCui()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Adaptation\Revit", false);
+            Assert.Equal("<CUIRevit />", RegistryData.Adaptation.GetCuiAsXElement("Revit").ToString());
+
+            RegistryData.SaveCuiFromXElement("Revit", XElement.Parse("<CUIRevit><Group GroupName=\"G\"><Function Name=\"F\" /></Group></CUIRevit>"));
+
+            Assert.Equal("F", RegistryData.Adaptation.GetCuiAsXElement("Revit").Element("Group")?.Element("Function")?.Attribute("Name")?.Value);
+        }
+
+        [Fact]
+        public void UpdateMessageListsComponentsAndFunctionsWithProductVersions()
+        {
+            var updateMessage = new UpdateMessage();
+            updateMessage.AddMessageAboutAvailableComponent("Configurator", "2.0.0.0");
+            updateMessage.AddMessageAboutInstalledComponent("AutoCAD files", "3.0.0.0");
+            updateMessage.AddMessageAboutAvailableFunctionUpdate("mpFunc", "Func", "1.1.0.0", "AutoCAD", "2019");
+            updateMessage.AddMessageAboutAvailableFunctionUpdate("mpFunc", "Func", "1.1.0.0", "AutoCAD", "2020");
+
+            Assert.Equal(
+                string.Join(Environment.NewLine,
+                    "Available:",
+                    "    Configurator version: 2.0.0.0",
+                    "Installed:",
+                    "    AutoCAD files version: 3.0.0.0",
+                    "Function updates:",
+                    "    Product: AutoCAD (2019, 2020): Function: Func. Function version: 1.1.0.0") + Environment.NewLine,
+                updateMessage.GetResultMessage());
+        }
+    }
+}
