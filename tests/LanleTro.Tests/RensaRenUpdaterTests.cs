@@ -219,13 +219,14 @@ namespace LanleTro.Tests
         }
 
         [Fact]
-        public void UpdateMessageListsComponentsAndFunctionsWithProductVersions()
+        public void UpdateMessageListsComponentsAndFunctionsWithProductVersionsIfAny()
         {
             var updateMessage = new UpdateMessage();
             updateMessage.AddMessageAboutAvailableComponent("Configurator", "2.0.0.0");
             updateMessage.AddMessageAboutInstalledComponent("AutoCAD files", "3.0.0.0");
             updateMessage.AddMessageAboutAvailableFunctionUpdate("mpFunc", "Func", "1.1.0.0", "AutoCAD", "2019");
             updateMessage.AddMessageAboutAvailableFunctionUpdate("mpFunc", "Func", "1.1.0.0", "AutoCAD", "2020");
+            updateMessage.AddMessageAboutAvailableFunctionUpdate("mpRengaFunc", "Renga func", "2.0.0.0", "Renga", string.Empty);
 
             Assert.Equal(
                 string.Join(Environment.NewLine,
@@ -234,7 +235,8 @@ namespace LanleTro.Tests
                     "Installed:",
                     "    AutoCAD files version: 3.0.0.0",
                     "Function updates:",
-                    "    Product: AutoCAD (2019, 2020): Function: Func. Function version: 1.1.0.0") + Environment.NewLine,
+                    "    Product: AutoCAD (2019, 2020): Function: Func. Function version: 1.1.0.0",
+                    "    Product: Renga: Function: Renga func. Function version: 2.0.0.0") + Environment.NewLine,
                 updateMessage.GetResultMessage());
         }
     }

@@ -169,7 +169,7 @@ namespace rensaRen.Updaters
 
         private static string GetDisplayMessageAboutFunction(Function function)
         {
-            if (function.ProductVersions.Any())
+            if (function.ProductVersions.Any(v => !string.IsNullOrEmpty(v)))
             {
                 return "    " +
                        Language.GetItem("AutoUpdater", "product") + ": " + function.Product + " (" + function.GetProductVersionsString() + "): " +
