@@ -14,5 +14,25 @@ namespace rensaRen.Web.Dto.Enums
         /// Просрочена
         /// </summary>
         Expired,
+
+        /// <summary>
+        /// Еще не началась
+        /// </summary>
+        NotStarted,
+
+        /// <summary>
+        /// Закончилась
+        /// </summary>
+        Ended,
+
+        /// <summary>
+        /// Заканчивается (осталось меньше 14 дней)
+        /// </summary>
+        NotEnoughTime,
+
+        /// <summary>
+        /// Действует
+        /// </summary>
+        Allowed,
     }
 }
