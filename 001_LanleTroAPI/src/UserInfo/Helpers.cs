@@ -1,9 +1,10 @@
 using System;
 using System.Net.NetworkInformation;
-using LanleTroAPI.Annotations;
+using JetBrains.Annotations;
 using Newtonsoft.Json;
 using LanleTroAPI.Windows;
-using LanleTroService.Dto;
+using rensaRen;
+using rensaRen.Web.Dto;
 #pragma warning disable 1591
 
 namespace LanleTroAPI.UserInfo

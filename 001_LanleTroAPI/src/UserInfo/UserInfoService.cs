@@ -1,12 +1,13 @@
 using System.Threading.Tasks;
-using LanleTroAPI.Web;
-using LanleTroService.Dto;
+using rensaRen;
+using rensaRen.Web;
+using rensaRen.Web.Dto;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using LanleTroAPI.Windows;
 using Newtonsoft.Json;
-using LanleTroAPI.Annotations;
+using JetBrains.Annotations;
 
 namespace LanleTroAPI.UserInfo
 {
@@ -29,7 +30,7 @@ namespace LanleTroAPI.UserInfo
         /// <summary>Асинхронная информация о лицензионном статусе</summary>
         public static async Task GetUserInfoAsync()
         {
-            if (await Connection.HasAllConnectionAsync(3, 1000).ConfigureAwait(false))
+            if (await WebUtils.HasAllConnectionAsync(3, 1000).ConfigureAwait(false))
             {
                 var userId = Variables.UserId;
                 var token = Variables.UserAuthToken;

@@ -9,10 +9,11 @@ using System.Windows.Data;
 using System.Windows.Input;
 using LanleTroAPI.Mvvm;
 using LanleTroAPI.UserInfo.Backup;
-using LanleTroAPI.Web;
+using rensaRen;
+using rensaRen.Web;
 using LanleTroAPI.Windows;
-using LanleTroService.Dto;
-using LanleTroService.Dto.Enums;
+using rensaRen.Web.Dto;
+using rensaRen.Web.Dto.Enums;
 using LanleTroStyle.Controls;
 using LanleTroStyle.Controls.Dialogs;
 using Newtonsoft.Json;
@@ -282,7 +283,7 @@ namespace LanleTroAPI.UserInfo
                 // ConfigureAwait(true) keeps the rest of the method on the UI thread, where the
                 // bound properties are set. The arguments 3 and 1000 are passed to
                 // Connection.HasAllConnectionAsync.
-                HasConnection = await Connection.HasAllConnectionAsync(3, 1000).ConfigureAwait(true);
+                HasConnection = await WebUtils.HasAllConnectionAsync(3, 1000).ConfigureAwait(true);
                 if (HasConnection)
                 {
                     bool authorized = false;

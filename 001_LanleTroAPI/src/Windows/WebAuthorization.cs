@@ -74,7 +74,7 @@ namespace LanleTroAPI.Windows
                 Wb.Navigated += WbOnNavigated;
                 Wb.NewWindow += WbOnNewWindow;
                 Wb.DocumentCompleted += WbOnDocumentCompleted;
-                Wb.Navigate(LanleTroAPI.Language.RusWebLanguages.Contains(LanleTroAPI.Language.CurrentLanguageName)
+                Wb.Navigate(rensaRen.Language.RusWebLanguages.Contains(rensaRen.Language.CurrentLanguageName)
                     ? _authorizationUrlRu
                     : _authorizationUrlEn);
                 // Subscribed after Navigate is called, so the overlay for the first page comes

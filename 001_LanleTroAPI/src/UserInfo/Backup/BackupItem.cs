@@ -13,7 +13,8 @@ namespace LanleTroAPI.UserInfo.Backup
     using Mvvm;
     using LanleTroStyle.Controls;
     using LanleTroStyle.Controls.Dialogs;
-    using LanleTroAPI.Web;
+    using rensaRen;
+    using rensaRen.Web;
     using LanleTroAPI.Windows;
 
     /// <summary>

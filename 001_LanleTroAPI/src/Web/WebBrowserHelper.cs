@@ -1,4 +1,4 @@
-namespace LanleTroAPI.Windows
+namespace LanleTroAPI.Web
 {
     using System.Diagnostics;
     using System.IO;
