@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace LanleTroAPI
@@ -7,7 +6,7 @@ namespace LanleTroAPI
     public static class Constants
     {
         /// <summary>Папка установки LanleTro</summary>
-        public static string CurrentDirectory => throw new NotImplementedException();
+        public static string CurrentDirectory => rensaRen.UpdaterSettings.CurDir;
 
         /// <summary>Папка пользовательских данных (UserData)</summary>
         public static string UserDataDirectory => Path.Combine(CurrentDirectory, "UserData");
