@@ -162,11 +162,11 @@ namespace LanleTroAPI.UserInfo.Backup
 
                 var remoteFiles = await client.GetUserFileInfos(_pathTree);
                 // The configuration item lives at the root of the user's path tree, next to other
-                // folders, so it must be matched by name; other items take the first file in their
-                // own folder.
+                // folders, so it must be matched by name; items with known names (two of them share
+                // one folder) take their own file, the others the first file in their own folder.
                 var remoteFileInfo = ItemType == BackupItemType.ConfigurationFile
                     ? remoteFiles.FirstOrDefault(f => f.FileName.Equals("wellaTix.mpcf"))
-                    : remoteFiles.FirstOrDefault();
+                    : remoteFiles.FirstOrDefault(f => !_fileNamesKnown || _localFileNames.Contains(f.FileName));
                 if (remoteFileInfo != null)
                 {
                     ExistRemoteData = true;
