@@ -19,8 +19,15 @@ namespace LanleTro.Tests
     {
         public void Dispose()
         {
+            bool empty;
             using (var key = Registry.CurrentUser.OpenSubKey("LanleTro", true))
+            {
                 key?.DeleteValue("UserInfoHash", false);
+                empty = key != null && key.ValueCount == 0 && key.SubKeyCount == 0;
+            }
+
+            if (empty)
+                Registry.CurrentUser.DeleteSubKey("LanleTro", false);
         }
 
         /// <summary>The cache as the program writes it: the response as JSON, encrypted as in Helpers.EncryptUserInfo</summary>
