@@ -7,13 +7,14 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 using rensaRen.Helpers;
 using rensaRen.Products;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Web.Dto.Enums;
 using rensaRen.Xaml;
+using RengaProduct = rensaRen.Products.RengaProduct;
 
 namespace rensaRen.Updaters
 {

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Hardcodet.Wpf.TaskbarNotification;
-using rensaRen.Annotations;
+using JetBrains.Annotations;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Xaml;
@@ -142,7 +143,7 @@ namespace rensaRen.Updaters
             }
         }
 
-        public async void UpdateFunctions([CanBeNull]ProgressWindow progressWindow)
+        public async Task UpdateFunctions([CanBeNull]ProgressWindow progressWindow)
         {
             try
             {
