@@ -844,29 +844,25 @@ namespace LanleTroAPI.DrawingControl.Geometry
             double x3 = thirdPnt.X;
             double y3 = thirdPnt.Y;
 
-            // http://algolist.manual.ru/maths/geom/conic/3pointcir.php
-            if ((x2 - x1 == 0) || (x3 - x2 == 0))
+            // Center of the circle through the three points (circumcircle), taken relative to
+            // the first point. It works for any non-collinear triple, including chords that are
+            // vertical or horizontal. Example: (-1,0), (1,0), (0,1) give center (0,0), radius 1.
+            double bx = x2 - x1;
+            double by = y2 - y1;
+            double cx = x3 - x1;
+            double cy = y3 - y1;
+            double d = 2 * ((bx * cy) - (by * cx));
+            // A zero determinant means the three points are collinear (or two coincide), so there
+            // is no circle and callers fall back to a straight line or zero values.
+            if (d == 0)
             {
                 return false;
             }
 
-            double k1 = (y2 - y1) / (x2 - x1);
-            double k2 = (y3 - y2) / (x3 - x2);
-            // Equal slopes mean the three points are collinear (or two coincide), so there is no
-            // circle and callers fall back to a straight line or zero values.
-            if (k2 - k1 == 0)
-            {
-                return false;
-            }
-
-            // Center of the circle through the three points, from the intersection of the
-            // perpendicular bisectors of chords 1-2 and 2-3 with slopes k1 and k2. Example: (0,1),
-            // (1,0), (0,-1) give k1 = -1, k2 = 1, center X = ((-1)(2) + 1 - (-1)(1)) / 4 = 0, then
-            // Y = 0, radius 1.
-            centerPnt.X = ((k1 * k2 * (y1 - y3)) + (k2 * (x1 + x2)) - (k1 * (x2 + x3))) / (2 * (k2 - k1));
-            // This divides by k1, so a horizontal first chord (y1 == y2) makes k1 zero and the Y
-            // coordinate becomes infinite or NaN while the method still returns true.
-            centerPnt.Y = -(1 / k1) * (centerPnt.X - ((x1 + x2) / 2)) + ((y1 + y2) / 2);
+            double b2 = (bx * bx) + (by * by);
+            double c2 = (cx * cx) + (cy * cy);
+            centerPnt.X = x1 + (((cy * b2) - (by * c2)) / d);
+            centerPnt.Y = y1 + (((bx * c2) - (cx * b2)) / d);
             radius = (firstPnt - centerPnt).Length;
 
             return true;

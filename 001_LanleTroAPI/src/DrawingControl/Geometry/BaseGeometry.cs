@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using LanleTroAPI.Annotations;
+using JetBrains.Annotations;
 using LanleTroAPI.DrawingControl.Enums;
 using LanleTroAPI.DrawingControl.Interfaces;
 

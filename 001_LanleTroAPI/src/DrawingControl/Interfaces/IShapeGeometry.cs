@@ -1,0 +1,7 @@
+namespace LanleTroAPI.DrawingControl.Interfaces
+{
+    /// <summary> Примитив-фигура с контуром </summary>
+    public interface IShapeGeometry
+    {
+    }
+}
