@@ -813,7 +813,11 @@ namespace LanleTroAPI.DrawingControl.Controls
                 if (e.MiddleButton == MouseButtonState.Pressed)
                 {
                     // drag-drop над ограниченным холстом запрещено
-                    if (dDoc.IsLimited) return;
+                    if (dDoc.IsLimited)
+                    {
+                        if (needRedraw) InvalidateVisual();
+                        return;
+                    }
 
                     Point middleBtnPnt = _GetLocalPoint(e);
 
@@ -826,7 +830,12 @@ namespace LanleTroAPI.DrawingControl.Controls
                 {
                     // Read-only stops drawing, grip dragging and the hover highlight. Panning and
                     // wheel zoom still work.
-                    if (IsReadOnly) return;
+                    if (IsReadOnly)
+                    {
+                        // The hover flag cleared above still needs a redraw.
+                        if (needRedraw) InvalidateVisual();
+                        return;
+                    }
 
                     // Процесс рисования примитива
 
@@ -1372,8 +1381,8 @@ namespace LanleTroAPI.DrawingControl.Controls
 
         private void OnIsReadOnlyPropetyChanged(bool oldValue, bool newValue)
         {
-            // Switching to read-only cancels an unfinished shape and any grip drag. The create,
-            // delete and move commands are then refused by their CanExecute checks.
+            // Switching to read-only cancels an unfinished shape, any grip drag and an armed move.
+            // The create, delete and move commands are then refused by their CanExecute checks.
             if (newValue == true)
             {
                 DrawingDocument dDoc = Document;
@@ -1381,6 +1390,8 @@ namespace LanleTroAPI.DrawingControl.Controls
 
                 dDoc.DeleteNonInitializedGeometry();
                 _selectedGripPoint = null;
+                _inSelectionMove = false;
+                _isPrevMovePointSet = false;
             } // newValue == true
         } // OnIsReadOnlyPropetyChanged
 
@@ -1674,13 +1685,12 @@ namespace LanleTroAPI.DrawingControl.Controls
             // Ищем самую близкую точку
             foreach (Point curPnt in snapPnts.Keys)
             {
-                // т.к. SnapRadius - в пикселах - diff в глобальных, то преобразование из пикселов в глобальная 
-                // единица не нужно.
+                // т.к. SnapRadius - в пикселах, а dist - в глобальных единицах, то радиус
+                // переводится в глобальные единицы делением на масштаб.
                 double dist = (curPnt - globalMousePnt).Length;
 
-                // dist and SnapRadius are compared in model units. At Scale 2 a SnapRadius of 10
-                // reaches 20 pixels on screen; at Scale 0.5 it reaches only 5.
-                if (MathUtils.DGT(dist, SnapRadius))
+                // At any Scale a SnapRadius of 10 reaches 10 pixels on screen.
+                if (MathUtils.DGT(dist, SnapRadius / Scale))
                 {
                     // точка вне радиуса захвата
                 }

@@ -2204,7 +2204,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                             {
                                 // проверяем левый
                                 if (MathUtils.DLT(_CalculateLeftPoint(newFirstPnt, newSecondPnt, newThirdPnt).X, drawingInfo.BotLeftDrawingPoint.X))
-                                    newCenterPnt.X = drawingInfo.BotLeftDrawingPoint.X + Radius;
+                                    newCenterPnt.X += drawingInfo.BotLeftDrawingPoint.X - _CalculateLeftPoint(newFirstPnt, newSecondPnt, newThirdPnt).X;
                             }
 
                             // нижний
@@ -2212,7 +2212,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                             {
                                 // проверяем нижний
                                 if (MathUtils.DLT(_CalculateBotPoint(newFirstPnt, newSecondPnt, newThirdPnt).Y, drawingInfo.BotLeftDrawingPoint.Y))
-                                    newCenterPnt.Y = drawingInfo.BotLeftDrawingPoint.Y + Radius;
+                                    newCenterPnt.Y += drawingInfo.BotLeftDrawingPoint.Y - _CalculateBotPoint(newFirstPnt, newSecondPnt, newThirdPnt).Y;
                             }
 
                             // правый
@@ -2220,7 +2220,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                             {
                                 // проверяем правый
                                 if (MathUtils.DGT(_CalculateRightPoint(newFirstPnt, newSecondPnt, newThirdPnt).X, drawingInfo.TopRightDrawingPoint.X))
-                                    newCenterPnt.X = drawingInfo.TopRightDrawingPoint.X - Radius;
+                                    newCenterPnt.X += drawingInfo.TopRightDrawingPoint.X - _CalculateRightPoint(newFirstPnt, newSecondPnt, newThirdPnt).X;
                             }
 
                             // верхний
@@ -2228,7 +2228,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                             {
                                 // проверяем верхний
                                 if (MathUtils.DGT(_CalculateTopPoint(newFirstPnt, newSecondPnt, newThirdPnt).Y, drawingInfo.TopRightDrawingPoint.Y))
-                                    newCenterPnt.Y = drawingInfo.TopRightDrawingPoint.Y - Radius;
+                                    newCenterPnt.Y += drawingInfo.TopRightDrawingPoint.Y - _CalculateTopPoint(newFirstPnt, newSecondPnt, newThirdPnt).Y;
                             }
                         }
                         #endregion

@@ -152,10 +152,9 @@ namespace LanleTroAPI.DrawingControl.Geometry
             }
             else if (CircleInitializeState.SetRadius == m_InitializeState)
             {
-                // In the second placement step the clicked point only supplies a distance from the
-                // centre, so any direction gives the same radius.
-                double radius = (globalPoint - m_CenterPnt).Length;
-                bool bRes = SetPropertyValue(PropRadius, radius, true, drawingInfo, referenceGeometry);
+                // In the second placement step the clicked point gives the radius as its distance
+                // from the centre, and keeps the relation to the geometry under it.
+                bool bRes = SetPropertyValue(PropRadiusPoint, globalPoint, true, drawingInfo, referenceGeometry);
                 if (bInit)
                     m_InitializeState = CircleInitializeState.Initialized;
                 return bRes;

@@ -499,13 +499,13 @@ namespace LanleTroAPI.DrawingControl.Geometry
             if (text == null)
                 return;
 
-            // Offsets are not copied here, so a clone starts with zero vertical and horizontal
-            // offsets.
             FontSize = text.FontSize;
             TextColor = text.TextColor;
             RotateAngleDegrees = text.RotateAngleDegrees;
             VerticalTextAlignment = text.VerticalTextAlignment;
             HorizontalTextAlignment = text.HorizontalTextAlignment;
+            VerticalOffset = text.VerticalOffset;
+            HorizontalOffset = text.HorizontalOffset;
         }
 
         /// <summary>

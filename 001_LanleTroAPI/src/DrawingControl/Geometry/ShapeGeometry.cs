@@ -252,9 +252,9 @@ namespace LanleTroAPI.DrawingControl.Geometry
                 {
                     try
                     {
-                        // Commas and spaces both split, so "4, 2" gives an empty item,
-                        // double.Parse fails and the array stays unchanged.
-                        string[] split = propertyValue.ToString().Split(',', ' ');
+                        // Commas and spaces both split, and empty items are skipped, so "4, 2"
+                        // gives 4 and 2.
+                        string[] split = propertyValue.ToString().Split(new[] { ',', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
                         double[] vals = System.Array.ConvertAll(split, double.Parse);
                         _strokeDashArray = new DoubleCollection(vals);
                         return true;
