@@ -1,0 +1,21 @@
+namespace DrawingExample
+{
+    using System.Windows;
+
+    /// <summary>
+    /// Окно примера: DrawingControl с рисунком и кнопками его команд
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
+        // Окно учётной записи библиотеки
+        private void UserInfo_Click(object sender, RoutedEventArgs e)
+        {
+            // LanleTroAPI.UserInfo.UserInfoService.ShowUserInfo(): joined when issue 6 brings UserInfo/** in
+        }
+    }
+}
