@@ -15,7 +15,7 @@ namespace DrawingExample
         // Окно учётной записи библиотеки
         private void UserInfo_Click(object sender, RoutedEventArgs e)
         {
-            // LanleTroAPI.UserInfo.UserInfoService.ShowUserInfo(): joined when issue 6 brings UserInfo/** in
+            LanleTroAPI.UserInfo.UserInfoService.ShowUserInfo();
         }
     }
 }
