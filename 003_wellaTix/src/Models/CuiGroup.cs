@@ -47,7 +47,7 @@ namespace wellaTix.Models
         private async void DeleteGroup(object o)
         {
             var quest = _mainViewModel.QuestionToUserAsync(
-                $"{LanleTroAPI.Language.GetItem(App.LangItem, "cui2")} \"{GroupName}\" ?", string.Empty);
+                $"{rensaRen.Language.GetItem(App.LangItem, "cui2")} \"{GroupName}\" ?", string.Empty);
             await quest;
             if (quest.Result == MessageDialogResult.Affirmative)
             {

@@ -24,6 +24,7 @@ namespace wellaTix.Models
         private void Groups_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             _mainViewModel.SaveCuiToRegistry();
+            _mainViewModel.ChangeActiveFunctionsVisibility();
         }
 
         /// <summary>

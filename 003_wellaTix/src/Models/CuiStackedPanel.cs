@@ -35,6 +35,7 @@ namespace wellaTix.Models
         private void Functions_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             _mainViewModel.SaveCuiToRegistry();
+            _mainViewModel.ChangeActiveFunctionsVisibility();
             // For example, counts 0, 1 and 4 show the alert, while counts 2 and 3 hide it.
             if (Functions.Count == 2 || Functions.Count == 3)
                 AlertVisibility = Visibility.Collapsed;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LanleTroAPI.Mvvm;
+using rensaRen.Products;
 
 namespace wellaTix.Products
 {

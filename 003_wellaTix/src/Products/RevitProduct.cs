@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using LanleTroAPI;
 using LanleTroAPI.Mvvm;
 using LanleTroAPI.Windows;
+using rensaRen;
 using wellaTix.Helpers;
 using wellaTix.ViewModels;
 
