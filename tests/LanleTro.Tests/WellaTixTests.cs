@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using wellaTix.Models;
+using wellaTix.Products;
+using Xunit;
+
+namespace LanleTro.Tests
+{
+    /// <summary>
+    /// The Configurator's models and product helpers that MainViewModel joins, where they run
+    /// without WPF.
+    /// </summary>
+    public class WellaTixTests
+    {
+        [Fact]
+        public void ChangeStoryItemBuildsHeaderAndChangeLines()
+        {
+            var item = new ChangeStoryItem(XElement.Parse(
+                "<Item Product=\"AutoCAD\" DisplayName=\"Walls\" Version=\"1.2\" Date=\"01.02.2019\">" +
+                "<Change>First</Change><Change>Second</Change></Item>"));
+
+            Assert.Equal("AutoCAD: Walls 1.2 (01.02.2019)", item.Header);
+            Assert.Equal("- First" + Environment.NewLine + "- Second", item.Changes);
+        }
+
+        [Fact]
+        public void ChangeStoryItemWithoutAttributesAndChanges()
+        {
+            var item = new ChangeStoryItem(XElement.Parse("<Item Version=\"3\" />"));
+
+            Assert.Equal(" 3 ", item.Header);
+            Assert.Equal(string.Empty, item.Changes);
+        }
+
+        [Fact]
+        public void FunctionComparerMergesOnlyAllThreeFieldsEqual()
+        {
+            var functions = new List<LanleTroFunction>
+            {
+                new LanleTroFunction { Name = "mpWalls", ProductFor = "AutoCAD", AvailProductExternalVersion = "2019" },
+                new LanleTroFunction { Name = "mpWalls", ProductFor = "AutoCAD", AvailProductExternalVersion = "2019" },
+                new LanleTroFunction { Name = "mpWalls", ProductFor = "AutoCAD", AvailProductExternalVersion = "2020" },
+                new LanleTroFunction { Name = "mpWalls", ProductFor = "Revit", AvailProductExternalVersion = "2019" }
+            };
+
+            var distinct = functions.Distinct(new LanleTroFunctionComparer()).ToList();
+
+            Assert.Equal(3, distinct.Count);
+        }
+
+        [Fact]
+        public void AutocadVersionMapsAndUnknownVersionFails()
+        {
+            Assert.Equal("2020", ProductHelpers.AutocadExternalVersionByInternal("R23.1"));
+            Assert.Equal("LanleTro_2016.dll", ProductHelpers.GetAutocadLibraryNameByInternalVersion("R20.1"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => ProductHelpers.AutocadExternalVersionByInternal("R24.0"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new AutodeskProduct("R18.2", string.Empty, rensaRen.Products.TypeOfAutoDeskProduct.AutoCAD));
+        }
+
+        [Fact]
+        public void RevitManifestPointsAtVersionAssembly()
+        {
+            var addIn = ProductHelpers.CreateManifestAddinForRevit("ext", "2019").Root?.Element("AddIn");
+
+            Assert.NotNull(addIn);
+            Assert.Equal("Application", addIn.Attribute("Type")?.Value);
+            Assert.Equal(System.IO.Path.Combine("ext", "LanleTro_Revit_2019.dll"), addIn.Element("Assembly")?.Value);
+            Assert.Equal("416debeb-4502-4d40-b9a1-d34c2b0dbb28", addIn.Element("AddInId")?.Value);
+            Assert.Equal("LanleTro_Revit.LanleTro", addIn.Element("FullClassName")?.Value);
+            Assert.Null(ProductHelpers.CreateManifestAddinForRevit("ext", "2021").Root?.Element("AddIn")?.Element("AddInId"));
+        }
+    }
+}
