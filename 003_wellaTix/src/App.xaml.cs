@@ -4,7 +4,7 @@ using rensaRen;
 namespace wellaTix
 {
     /// <summary>
-    /// Запуск конфигуратора: настройки, язык, затем главное окно
+    /// Запуск конфигуратора: язык, затем главное окно
     /// </summary>
     public partial class App : Application
     {
@@ -15,8 +15,7 @@ namespace wellaTix
 
         private void App_OnStartup(object sender, StartupEventArgs e)
         {
-            // Как при запуске rensaRen: сначала настройки, затем язык
-            UpdaterSettings.Initialize();
+            // Как при запуске rensaRen: файлы перевода (в папке UpdaterSettings.CurDir). Если их нет - показано сообщение, программа завершается
             if (!Language.Initialize())
             {
                 Shutdown();

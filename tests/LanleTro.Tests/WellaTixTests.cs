@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using rensaRen;
 using wellaTix.Models;
 using wellaTix.Products;
 using Xunit;
@@ -70,6 +72,51 @@ namespace LanleTro.Tests
             Assert.Equal("416debeb-4502-4d40-b9a1-d34c2b0dbb28", addIn.Element("AddInId")?.Value);
             Assert.Equal("LanleTro_Revit.LanleTro", addIn.Element("FullClassName")?.Value);
             Assert.Null(ProductHelpers.CreateManifestAddinForRevit("ext", "2021").Root?.Element("AddIn")?.Element("AddInId"));
+        }
+    }
+
+    /// <summary>
+    /// Connecting a Renga edition writes the LanleTro manifest into its Plugins folder;
+    /// disconnecting removes it. Extensions come from UpdaterSettings.CurDir (a temporary folder).
+    /// </summary>
+    [Collection("GlobalState")]
+    public class WellaTixRengaTests : IDisposable
+    {
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "wellaTix_" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldCurDir = UpdaterSettings.CurDir;
+
+        public WellaTixRengaTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "LanleTro", "Extensions"));
+            Directory.CreateDirectory(Path.Combine(_root, "Renga"));
+            UpdaterSettings.CurDir = Path.Combine(_root, "LanleTro");
+        }
+
+        public void Dispose()
+        {
+            UpdaterSettings.CurDir = _oldCurDir;
+            Directory.Delete(_root, true);
+        }
+
+        [Fact]
+        public void ConnectWritesManifestAndDisconnectRemovesIt()
+        {
+            var plugin = Path.Combine(_root, "LanleTro", "Extensions", "LanleTro_Renga.dll");
+            File.Copy(typeof(RengaProduct).Assembly.Location, plugin);
+            var manifest = Path.Combine(_root, "Renga", "Plugins", "LanleTro", "LanleTro.rndesc");
+            var renga = new RengaProduct(null, Path.Combine(_root, "Renga"), "Renga Architecture", false);
+
+            renga.Connected = true;
+
+            Assert.True(renga.Connected);
+            var rndesc = XElement.Load(manifest);
+            Assert.Equal(plugin, rndesc.Element("PluginFilename")?.Value);
+            Assert.Equal("Net", rndesc.Element("PluginType")?.Value);
+
+            renga.Connected = false;
+
+            Assert.False(renga.Connected);
+            Assert.False(Directory.Exists(Path.GetDirectoryName(manifest)));
         }
     }
 }

@@ -12,6 +12,7 @@ using LanleTroStyle.Controls;
 using LanleTroStyle.Controls.Dialogs;
 using Microsoft.Win32;
 using rensaRen;
+using rensaRen.UpdateMessages;
 using rensaRen.Updaters;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
@@ -427,7 +428,7 @@ namespace wellaTix.ViewModels
         /// </summary>
         public void RegestryRevitApplicationFunctions(string externalVersion)
         {
-            var errors = new List<UpdateMessages.UpdateErrors>();
+            var errors = new List<UpdateErrors>();
             foreach (var function in _installedFunctions.Where(f => f.ProductFor == "Revit"))
             {
                 var remoteFunction = _remoteFunctions.FirstOrDefault(f => f.Name == function.Name);
