@@ -181,16 +181,21 @@ namespace wellaTix.ViewModels
                             if (functionKey == null)
                                 continue;
 
-                            // Без ProductFor - функция для AutoCAD с подразделами версий
+                            // Без ProductFor - функция с подразделами версий продукта (без ProductFor в них - AutoCAD)
                             var productFor = functionKey.GetValue("ProductFor") as string;
                             if (productFor == null)
                             {
                                 foreach (var version in functionKey.GetSubKeyNames())
                                 {
-                                    functions.Add(new LanleTroFunction
+                                    using (var versionKey = functionKey.OpenSubKey(version))
                                     {
-                                        Name = name, ProductFor = "AutoCAD", AvailProductExternalVersion = version
-                                    });
+                                        functions.Add(new LanleTroFunction
+                                        {
+                                            Name = name,
+                                            ProductFor = versionKey?.GetValue("ProductFor") as string ?? "AutoCAD",
+                                            AvailProductExternalVersion = version
+                                        });
+                                    }
                                 }
                             }
                             else
@@ -221,7 +226,6 @@ namespace wellaTix.ViewModels
                     Name = function.Name,
                     LName = Language.GetFunctionLocalName(function.Name, function.Name),
                     ProductFor = function.ProductFor,
-                    CanAddToRibbon = true,
                     IsVisible = true
                 });
             }
@@ -429,10 +433,11 @@ namespace wellaTix.ViewModels
         public void RegestryRevitApplicationFunctions(string externalVersion)
         {
             var errors = new List<UpdateErrors>();
-            foreach (var function in _installedFunctions.Where(f => f.ProductFor == "Revit"))
+            foreach (var function in _installedFunctions.Where(f => f.ProductFor == "Revit" &&
+                                                                   (f.AvailProductExternalVersion == externalVersion || f.AvailProductExternalVersion == string.Empty)))
             {
                 var remoteFunction = _remoteFunctions.FirstOrDefault(f => f.Name == function.Name);
-                if (remoteFunction == null || !remoteFunction.AvailProductExternalVersion.Contains(externalVersion))
+                if (remoteFunction?.AvailProductExternalVersion == null || !remoteFunction.AvailProductExternalVersion.Contains(externalVersion))
                     continue;
                 var filePath = FunctionsInstaller.FindFunctionFile(new FunctionsInstallItem
                 {
@@ -469,7 +474,7 @@ namespace wellaTix.ViewModels
         private void AddFunctionToRibbon(object o)
         {
             var activeFunction = SelectedActiveFunction;
-            if (activeFunction == null || !activeFunction.IsVisible || !activeFunction.CanAddToRibbon)
+            if (activeFunction == null || !activeFunction.IsVisible)
                 return;
             if (SelectedCuiItem is CuiGroup group && group.OwnerCuiHeader.Name == activeFunction.ProductFor)
             {
