@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using LanleTroAPI.UserInfo;
 using LanleTroStyle.Controls;
 using wellaTix.ViewModels;
 
@@ -24,6 +25,15 @@ namespace wellaTix
         {
             ContentRendered -= OnContentRendered;
             await InvokeWithIndeterminateProgress(_mainViewModel.InitializeAsync());
+        }
+
+        /// <summary>
+        /// Окно аккаунта; после восстановления настроек из облака данные читаются заново
+        /// </summary>
+        private async void BtUserInfo_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (UserInfoService.ShowUserInfo())
+                await InvokeWithIndeterminateProgress(_mainViewModel.InitializeAsync());
         }
 
         /// <summary>
