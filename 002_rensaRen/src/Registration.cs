@@ -28,14 +28,21 @@ namespace rensaRen
         public static IEnumerable HdCollection()
         {
             var hdCollection = new ArrayList();
-            using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia"))
+            try
             {
-                foreach (var wmiHd in searcher.Get())
+                using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia"))
                 {
-                    var serialNo = wmiHd["SerialNumber"]?.ToString().Trim();
-                    if (!string.IsNullOrEmpty(serialNo))
-                        hdCollection.Add(new HardDrive { SerialNo = serialNo });
+                    foreach (var wmiHd in searcher.Get())
+                    {
+                        var serialNo = wmiHd["SerialNumber"]?.ToString().Trim();
+                        if (!string.IsNullOrEmpty(serialNo))
+                            hdCollection.Add(new HardDrive { SerialNo = serialNo });
+                    }
                 }
+            }
+            catch (NotImplementedException)
+            {
+                // Нет WMI (Mono): серийных номеров нет
             }
 
             return hdCollection;
@@ -55,11 +62,12 @@ namespace rensaRen
         /// <param name="registrationKey">Ключ регистрации (зашифрованная строка серийных номеров)</param>
         public static bool IsMatchHdSerialNumbers(string registrationKey)
         {
-            if (string.IsNullOrEmpty(registrationKey))
+            var hdSerialNumbers = GetHdSerialNumbersString();
+            if (string.IsNullOrEmpty(registrationKey) || hdSerialNumbers.Length == 0)
                 return false;
             try
             {
-                return Crypto.Decrypt(registrationKey) == GetHdSerialNumbersString();
+                return Crypto.Decrypt(registrationKey) == hdSerialNumbers;
             }
             catch (FormatException)
             {

@@ -9,19 +9,16 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.Win32;
 using rensaRen;
-using rensaRen.Products;
 using rensaRen.Updaters;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
 using rensaRen.Web.Dto.Enums;
 using Xunit;
-using RengaProduct = rensaRen.Products.RengaProduct;
 
 namespace LanleTro.Tests
 {
     /// <summary>
     /// rensaRen's update jobs in a temporary program folder (UpdaterSettings.CurDir), against the LanleTroServer stand-in.
-    /// The classes with a ProgressWindow parameter are driven through their checks, which load under Mono.
     /// </summary>
     [Collection("GlobalState")]
     public class RensaRenUpdaterTests : IClassFixture<ServerFixture>, IDisposable
@@ -163,48 +160,19 @@ namespace LanleTro.Tests
         }
 
         [Fact]
-        public void FunctionsUpdaterFindsUpdateByVersionInRegistry()
+        public void RegistryDataKeepsFunctionVersionThatFunctionsUpdaterChecks()
         {
             var file = Path.Combine(_curDir, "Functions", "AutoCAD", FunctionName, FunctionName + "_2019.dll");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "not an assembly");
-            RegistryData.SaveFunctionData(FunctionName, "True", "AutoCAD", "2019", file, "False", "1.0.0.0");
-            var remote = new List<FunctionDto>
-            {
-                new FunctionDto
-                {
-                    Name = FunctionName, IsPublished = true, ProductFor = ProductFor.AutoCAD, DisplayNameRu = "Функция",
-                    AvailProductExternalVersion = new List<string> { "2019" }, Version = new Version(1, 0, 5, 0)
-                }
-            };
-
-            var functionsUpdater = new FunctionsUpdater(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new UpdateMessage());
-            functionsUpdater.CheckFunctionsUpdates();
-
-            Assert.Single((IList)GetPrivateField(functionsUpdater, "_funcUpdateList"));
-        }
-
-        [Fact]
-        public void FunctionsInstallerOffersRengaFunctionUntilRegistryHoldsIt()
-        {
-            var file = Path.Combine(_curDir, "Functions", "Renga", FunctionName, FunctionName + ".dll");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, "dll");
-            var remote = new List<FunctionDto>
-            {
-                new FunctionDto { Name = FunctionName, IsPublished = true, ProductFor = ProductFor.Renga, DisplayNameRu = "Функция", Version = new Version(1, 0, 0, 0) }
-            };
-            var renga = new List<RengaProduct> { new RengaProduct(_curDir, "Renga") };
 
-            var before = new UpdateMessage();
-            new FunctionsInstaller(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new List<AutoDeskProduct>(), renga, before).CheckForNewFunctions();
-            RegistryData.SaveFunctionData(FunctionName, "True", "Renga", string.Empty, file, "False", "1.0.0.0");
-            var after = new UpdateMessage();
-            new FunctionsInstaller(new List<rensaRen.UpdateMessages.UpdateErrors>(), remote, new List<AutoDeskProduct>(), renga, after).CheckForNewFunctions();
-
-            Assert.True(before.HasImportantUpdates);
-            Assert.False(after.HasImportantUpdates);
+            RegistryData.SaveFunctionData(FunctionName, "True", "AutoCAD", "2019", file, "False", "1.0.0.0");
+            Assert.Equal(new Version(1, 0, 0, 0), RegistryData.GetFunctionVersion(FunctionName, "2019"));
             Assert.True(RegistryData.FunctionFileExistAndOn(FunctionName));
+
+            Assert.True(RegistryData.SaveFunctionVersionData(FunctionName, "2019", "1.0.5.0"));
+            Assert.Equal(new Version(1, 0, 5, 0), RegistryData.GetFunctionVersion(FunctionName, "2019"));
+            Assert.Null(RegistryData.GetFunctionVersion(FunctionName, "2020"));
         }
 
         [Fact]

@@ -9,9 +9,7 @@ namespace LanleTro.Tests
     [Collection("GlobalState")]
     public class UserInfoServiceServerTests : IClassFixture<ServerFixture>
     {
-        // Registration.HdCollection reads the disk serials through WMI, which Mono lacks (NotImplementedException),
-        // so here the request stops before it is sent. It runs where WMI is there.
-        [Fact(Skip = "Registration.HdCollection needs WMI, which Mono lacks")]
+        [Fact]
         public async Task GetUserInfoResponseAsync_EndsInTheServersRefusal()
         {
             var exception = await Assert.ThrowsAsync<ApiException>(() => UserInfoService.GetUserInfoResponseAsync(1, "token"));

@@ -9,7 +9,7 @@ namespace LanleTroAPI.Windows
         public UserInfoWindow()
         {
             InitializeComponent();
-            rensaRen.Language.SetLanguageProviderForWindow(this);
+            rensaRen.Xaml.LanguageProvider.SetLanguageProviderForWindow(this);
         }
     }
 }

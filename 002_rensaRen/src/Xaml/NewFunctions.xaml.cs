@@ -12,7 +12,7 @@ namespace rensaRen.Xaml
         public NewFunctions()
         {
             InitializeComponent();
-            rensaRen.Language.SetLanguageProviderForWindow(this);
+            LanguageProvider.SetLanguageProviderForWindow(this);
         }
 
         /// <summary>
