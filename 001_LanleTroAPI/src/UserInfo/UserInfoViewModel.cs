@@ -282,7 +282,7 @@ namespace LanleTroAPI.UserInfo
             {
                 // ConfigureAwait(true) keeps the rest of the method on the UI thread, where the
                 // bound properties are set. The arguments 3 and 1000 are passed to
-                // Connection.HasAllConnectionAsync.
+                // WebUtils.HasAllConnectionAsync.
                 HasConnection = await WebUtils.HasAllConnectionAsync(3, 1000).ConfigureAwait(true);
                 if (HasConnection)
                 {
@@ -323,9 +323,8 @@ namespace LanleTroAPI.UserInfo
                     var hdKeysStr = Registration.GetHdSerialNumbersString();
                     RegistrationKey = Crypto.Encrypt(hdKeysStr);
                     // Assigning ActivationKey runs FillDataFromActivationKey through the setter,
-                    // so the previously saved key is decoded and shown at once. Only a locally built
-                    // key is offered: the online cache would be rejected there and wiped.
-                    if (UserInfoService.GetUserInfoResponseFromHash()?.IsLocalData == true) ActivationKey = Variables.UserInfoHash;
+                    // so the previously saved key is decoded and shown at once.
+                    if (!string.IsNullOrEmpty(Variables.UserInfoHash)) ActivationKey = Variables.UserInfoHash;
                 }
             }
             catch (Exception exception)
@@ -437,7 +436,8 @@ namespace LanleTroAPI.UserInfo
         private void ImplementUserResponseInfo(UserInfoResponseDto userInfoResponse)
         {
             // The encrypted user info is stored in Variables.UserInfoHash. On a later start with
-            // no connection, IsFunctionBought still reads the licences from it.
+            // no connection, it is offered as the activation key, so the user can still see their
+            // licences offline.
             Variables.UserInfoHash = Helpers.EncryptUserInfo(userInfoResponse);
 
             FillDisplayUserDataFromDto(userInfoResponse);
