@@ -54,7 +54,20 @@ namespace rensaRen.Helpers
         /// </summary>
         public static bool IsRengaOpen()
         {
-            return Process.GetProcesses().Any(p => p.ProcessName.StartsWith("renga", StringComparison.OrdinalIgnoreCase));
+            return Process.GetProcesses().Any(IsRengaProcess);
+        }
+
+        private static bool IsRengaProcess(Process process)
+        {
+            try
+            {
+                return process.ProcessName.StartsWith("renga", StringComparison.OrdinalIgnoreCase);
+            }
+            catch (InvalidOperationException)
+            {
+                // Процесс уже завершился
+                return false;
+            }
         }
 
         private static bool IsProcessOpen(string processName)
