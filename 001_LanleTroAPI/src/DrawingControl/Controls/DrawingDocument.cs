@@ -141,8 +141,11 @@ namespace LanleTroAPI.DrawingControl.Controls
             List<IGeometry> moved = Selection.Where(g => g != null && g.IsInitialized).ToList();
             foreach (IGeometry geom in moved)
             {
-                bool bRemoveDependencies = GeometryCollection.Any(g => g != null && !moved.Contains(g) && _DependsOn(geom, g));
-                geom.Move(delta, this, bRemoveDependencies);
+                // Move рвет не все связи (у окружности и эллипса - только связь центра)
+                List<IGeometry> left = GeometryCollection.Where(g => g != null && !moved.Contains(g) && _DependsOn(geom, g)).ToList();
+                foreach (IGeometry g in left)
+                    geom.RemoveDependency(g);
+                geom.Move(delta, this, left.Any());
             }
 
             foreach (IGeometry geom in moved)
@@ -175,19 +178,23 @@ namespace LanleTroAPI.DrawingControl.Controls
         }
 
         /// <summary>
-        /// Примитив изменился: связанные с ним примитивы переставляют свои точки, затем
-        /// связанные с ними и т.д. (каждый примитив - один раз)
+        /// Примитив изменился: связанные с ним примитивы (в том числе через другие) переставляют свои точки.
+        /// Проходов столько, сколько связанных примитивов: примитив, связанный с несколькими изменившимися,
+        /// получает положение каждого из них уже после его перестановки
         /// </summary>
         private void _FireDependencies(IGeometry changedGeom)
         {
-            var fired = new List<IGeometry> { changedGeom };
-            for (int i = 0; i < fired.Count; i++)
+            List<IGeometry> affected = GetDependendGeometry(new[] { changedGeom });
+            affected.Remove(changedGeom);
+            var sources = new List<IGeometry>(affected) { changedGeom };
+            for (int pass = 0; pass < affected.Count; pass++)
             {
-                foreach (IGeometry geom in GeometryCollection.ToList())
+                foreach (IGeometry geom in affected)
                 {
-                    if (geom == null || fired.Contains(geom) || !_DependsOn(geom, fired[i])) continue;
-                    geom.OnDependencyFired(fired[i]);
-                    fired.Add(geom);
+                    foreach (IGeometry source in sources)
+                    {
+                        if (_DependsOn(geom, source)) geom.OnDependencyFired(source);
+                    }
                 }
             }
         }
