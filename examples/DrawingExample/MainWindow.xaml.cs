@@ -10,6 +10,9 @@ namespace DrawingExample
         public MainWindow()
         {
             InitializeComponent();
+
+            // Тексты окна учётной записи - из файлов перевода, как при запуске программ LanleTro
+            rensaRen.Language.Initialize();
         }
 
         // Окно учётной записи библиотеки
