@@ -10,14 +10,14 @@ namespace DrawingExample
         public MainWindow()
         {
             InitializeComponent();
-
-            // Тексты окна учётной записи - из файлов перевода, как при запуске программ LanleTro
-            rensaRen.Language.Initialize();
         }
 
         // Окно учётной записи библиотеки
         private void UserInfo_Click(object sender, RoutedEventArgs e)
         {
+            // Тексты окна - из файлов перевода (Languages\*.xml), как при запуске программ LanleTro
+            if (rensaRen.Language.CurrentLanguageDocument == null && !rensaRen.Language.Initialize())
+                return;
             LanleTroAPI.UserInfo.UserInfoService.ShowUserInfo();
         }
     }
