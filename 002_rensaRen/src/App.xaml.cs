@@ -95,6 +95,9 @@ namespace rensaRen
         /// </summary>
         private void NotifyIcon_OnTrayMouseDoubleClick(object sender, RoutedEventArgs e)
         {
+            if (UpdaterHelpers.IsUpdatingProcess)
+                return;
+
             new ModuleUpdate().CheckAndUpdateModule(true);
             new Updater().CheckAndUpdateAll(true);
         }
@@ -136,10 +139,11 @@ namespace rensaRen
         /// <summary>
         /// Выход
         /// </summary>
-        private void MiExit_OnClick(object sender, RoutedEventArgs e)
+        private async void MiExit_OnClick(object sender, RoutedEventArgs e)
         {
+            // Лог отправляется до остановки проверок и завершения программы
+            await ErrorsLogger.SendLog();
             UpdaterHelpers.CancellationTokenSource.Cancel();
-            ErrorsLogger.SendLog();
             NotifyIcon.Dispose();
             Shutdown();
         }

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Mail;
 using System.Text;
+using System.Threading.Tasks;
 using rensaRen.Web;
 using rensaRen.Xaml;
 
@@ -85,7 +86,7 @@ namespace rensaRen
         /// <summary>
         /// Отправка сообщения с отчетом об ошибках
         /// </summary>
-        public static async void SendLog()
+        public static async Task SendLog()
         {
             if (StringBuilder.Length == 0) return;
             if (!_hasException)

@@ -116,7 +116,7 @@ namespace rensaRen.Updaters
             }
 
             ErrorsLogger.ShowHtmlException();
-            ErrorsLogger.SendLog();
+            await ErrorsLogger.SendLog();
         }
     }
 }
