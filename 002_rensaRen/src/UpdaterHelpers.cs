@@ -52,7 +52,7 @@ namespace rensaRen
             AppMetrica.SendException(exception, nameof(ProcessException));
             ErrorsLogger.AddExceptionToLog(exception);
             if (sendLog)
-                ErrorsLogger.SendLog();
+                _ = ErrorsLogger.SendLog();
         }
 
         /// <summary>
