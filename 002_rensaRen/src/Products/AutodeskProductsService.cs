@@ -197,17 +197,25 @@ namespace rensaRen.Products
         {
             var res = false;
             // Путь для поиска файла addin
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "Autodesk",
-                "Revit",
-                "Addins",
-                externalVersion);
+            var path = GetRevitAddinsDirectory(externalVersion);
             if (Directory.Exists(path))
             {
                 var pathLanleTroAddin = Path.Combine(path, "LanleTro.addin");
                 res = File.Exists(pathLanleTroAddin);
             }
             return res;
+        }
+
+        /// <summary>
+        /// Папка надстроек пользователя для версии Revit: %AppData%\Autodesk\Revit\Addins\[версия]
+        /// </summary>
+        private static string GetRevitAddinsDirectory(string externalVersion)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "Autodesk",
+                "Revit",
+                "Addins",
+                externalVersion);
         }
 
         /// <summary>
@@ -232,11 +240,7 @@ namespace rensaRen.Products
             try
             {
                 // Путь для добавления файла addin
-                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                    "Autodesk",
-                    "Revit",
-                    "Addins",
-                    externalVersion);
+                var path = GetRevitAddinsDirectory(externalVersion);
                 if (Directory.Exists(path))
                 {
                     var pathLanleTroAddin = Path.Combine(path, "LanleTro.addin");
