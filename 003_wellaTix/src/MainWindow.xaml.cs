@@ -16,6 +16,7 @@ namespace wellaTix
         public MainWindow()
         {
             InitializeComponent();
+            rensaRen.Xaml.LanguageProvider.SetLanguageProviderForWindow(this);
             _mainViewModel = new MainViewModel();
             DataContext = _mainViewModel;
             ContentRendered += OnContentRendered;
@@ -28,12 +29,16 @@ namespace wellaTix
         }
 
         /// <summary>
-        /// Окно аккаунта; после восстановления настроек из облака данные читаются заново
+        /// Окно аккаунта; после восстановления настроек из облака ленты из файла конфигурации записываются в реестр
+        /// и данные читаются заново
         /// </summary>
         private async void BtUserInfo_OnClick(object sender, RoutedEventArgs e)
         {
             if (UserInfoService.ShowUserInfo())
+            {
+                MainViewModel.RestoreCuiFromConfigFile();
                 await InvokeWithIndeterminateProgress(_mainViewModel.InitializeAsync());
+            }
         }
 
         /// <summary>

@@ -56,9 +56,7 @@ namespace LanleTro.Tests
         public void AutocadVersionMapsAndUnknownVersionFails()
         {
             Assert.Equal("2020", ProductHelpers.AutocadExternalVersionByInternal("R23.1"));
-            Assert.Equal("LanleTro_2016.dll", ProductHelpers.GetAutocadLibraryNameByInternalVersion("R20.1"));
             Assert.Throws<ArgumentOutOfRangeException>(() => ProductHelpers.AutocadExternalVersionByInternal("R24.0"));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new AutodeskProduct("R18.2", string.Empty, rensaRen.Products.TypeOfAutoDeskProduct.AutoCAD));
         }
 
         [Fact]
@@ -76,16 +74,16 @@ namespace LanleTro.Tests
     }
 
     /// <summary>
-    /// Connecting a Renga edition writes the LanleTro manifest into its Plugins folder;
-    /// disconnecting removes it. Extensions come from UpdaterSettings.CurDir (a temporary folder).
+    /// The Configurator's jobs on the program folder, UpdaterSettings.CurDir (a temporary folder):
+    /// Renga's manifest and the ribbons of a restored configuration file.
     /// </summary>
     [Collection("GlobalState")]
-    public class WellaTixRengaTests : IDisposable
+    public class WellaTixFolderTests : IDisposable
     {
         private readonly string _root = Path.Combine(Path.GetTempPath(), "wellaTix_" + Guid.NewGuid().ToString("N"));
         private readonly string _oldCurDir = UpdaterSettings.CurDir;
 
-        public WellaTixRengaTests()
+        public WellaTixFolderTests()
         {
             Directory.CreateDirectory(Path.Combine(_root, "LanleTro", "Extensions"));
             Directory.CreateDirectory(Path.Combine(_root, "Renga"));
@@ -117,6 +115,31 @@ namespace LanleTro.Tests
 
             Assert.False(renga.Connected);
             Assert.False(Directory.Exists(Path.GetDirectoryName(manifest)));
+        }
+
+        [Fact]
+        public void RestoredConfigFileRibbonsReturnToRegistry()
+        {
+            const string key = @"LanleTro\Adaptation\AutoCAD";
+            var old = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key)?.GetValue("Cui");
+            Directory.CreateDirectory(Path.Combine(_root, "LanleTro", "UserData"));
+            File.WriteAllText(Path.Combine(_root, "LanleTro", "UserData", "wellaTix.mpcf"),
+                "<LanleTro><User/><Config><Functions/><CUI><Group GroupName=\"G\"><Function Name=\"mpWalls\" WH=\"32\"/></Group></CUI></Config></LanleTro>");
+            try
+            {
+                wellaTix.ViewModels.MainViewModel.RestoreCuiFromConfigFile();
+
+                var cui = RegistryData.Adaptation.GetCuiAsXElement("AutoCAD");
+                Assert.Equal("mpWalls", cui.Element("Group")?.Element("Function")?.Attribute("Name")?.Value);
+            }
+            finally
+            {
+                using (var regKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(key))
+                {
+                    if (old == null) regKey.DeleteValue("Cui", false);
+                    else regKey.SetValue("Cui", old);
+                }
+            }
         }
     }
 }

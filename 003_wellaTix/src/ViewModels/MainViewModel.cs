@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Xml.Linq;
+using LanleTroAPI;
 using LanleTroAPI.Mvvm;
 using LanleTroAPI.Windows;
 using LanleTroStyle.Controls;
@@ -210,14 +211,15 @@ namespace wellaTix.ViewModels
                 }
             }
 
-            _installedFunctions = functions.Distinct(new LanleTroFunctionComparer()).ToList();
+            _installedFunctions = functions;
 
+            // Одна команда палитры на имя и продукт, какой бы ни была версия
             ActiveFunctions.Clear();
-            foreach (var function in _installedFunctions)
+            foreach (var function in functions.Select(f => new LanleTroFunction
+                         { Name = f.Name, ProductFor = f.ProductFor, AvailProductExternalVersion = string.Empty })
+                         .Distinct(new LanleTroFunctionComparer()))
             {
                 if (function.ProductFor != "AutoCAD" && function.ProductFor != "Revit")
-                    continue;
-                if (ActiveFunctions.Any(f => f.Name == function.Name && f.ProductFor == function.ProductFor))
                     continue;
                 if (!RegistryData.FunctionFileExistAndOn(function.Name))
                     continue;
@@ -375,6 +377,28 @@ namespace wellaTix.ViewModels
             }
         }
 
+        /// <summary>
+        /// The ribbons of a configuration file restored from the cloud (Config/CUI and Config/CUIRevit, as
+        /// BackupItem uploads them) go back to the registry; nothing else of the file is applied.
+        /// </summary>
+        public static void RestoreCuiFromConfigFile()
+        {
+            try
+            {
+                var config = UserConfigFile.ConfigFileXml.Element(UserConfigFile.ConfigFileZone.Config.ToString());
+                var cui = config?.Element("CUI");
+                if (cui != null)
+                    RegistryData.SaveCuiFromXElement("AutoCAD", cui);
+                cui = config?.Element("CUIRevit");
+                if (cui != null)
+                    RegistryData.SaveCuiFromXElement("Revit", cui);
+            }
+            catch (Exception exception)
+            {
+                ExceptionBox.Show(exception);
+            }
+        }
+
         private static XElement CuiFunctionToXElement(CuiFunction function)
         {
             var xFunction = new XElement("Function");
@@ -458,7 +482,9 @@ namespace wellaTix.ViewModels
             }
 
             if (errors.Any())
-                MessageBox.Show(string.Join(Environment.NewLine, errors), Language.GetItem(App.LangItem, "err"), MessageBoxIcon.Warning);
+                MessageBox.Show(
+                    string.Join(Environment.NewLine, errors.Distinct().Select(e => Language.GetItem("AutoUpdater", e.ToString()) ?? e.ToString())),
+                    Language.GetItem(App.LangItem, "err"), MessageBoxIcon.Warning);
         }
 
         #endregion
