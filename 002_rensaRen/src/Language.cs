@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows;
+using System.Windows.Data;
 using System.Xml.Linq;
 using Microsoft.VisualBasic.FileIO;
 using rensaRen.Web;
@@ -238,6 +240,22 @@ namespace rensaRen
             return item.Replace(@"\n", Environment.NewLine).Replace("&qout;", "\"").Replace("&#x0a;", Environment.NewLine);
         }
 
+        public static void SetLanguageProviderForWindow(Window window)
+        {
+            var provider = (XmlDataProvider)window.TryFindResource("Lang");
+            if (provider != null)
+            {
+                provider.Source = GetCurrentLangUri();
+            }
+        }
+        public static void SetLanguageProviderForWindow(ResourceDictionary dictionary)
+        {
+            var provider = (XmlDataProvider)dictionary["Lang"];
+            if (provider != null)
+            {
+                provider.Source = GetCurrentLangUri();
+            }
+        }
         public static Uri GetCurrentLangUri()
         {
             return new Uri(Path.Combine(UpdaterSettings.CurDir, "Languages", $"{CurrentLanguageName}.xml"), UriKind.RelativeOrAbsolute);

@@ -16,7 +16,7 @@ namespace wellaTix
         public MainWindow()
         {
             InitializeComponent();
-            rensaRen.Xaml.LanguageProvider.SetLanguageProviderForWindow(this);
+            rensaRen.Language.SetLanguageProviderForWindow(this);
             _mainViewModel = new MainViewModel();
             DataContext = _mainViewModel;
             ContentRendered += OnContentRendered;

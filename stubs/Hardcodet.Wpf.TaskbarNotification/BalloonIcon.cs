@@ -6,14 +6,8 @@ namespace Hardcodet.Wpf.TaskbarNotification
     /// </summary>
     public enum BalloonIcon
     {
-        /// <summary>No icon.</summary>
-        None,
-
         /// <summary>An information icon.</summary>
         Info,
-
-        /// <summary>A warning icon.</summary>
-        Warning,
 
         /// <summary>An error icon.</summary>
         Error

@@ -180,22 +180,13 @@ namespace Hardcodet.Wpf.TaskbarNotification
             if (e.Property == IconProperty)
             {
                 _notifyIcon.Icon = Icon;
-                UpdateVisibility();
-            }
-            else if (e.Property == VisibilityProperty)
-            {
-                UpdateVisibility();
+                _notifyIcon.Visible = Icon != null;
             }
             else if (e.Property == ToolTipTextProperty)
             {
                 var text = ToolTipText ?? string.Empty;
                 _notifyIcon.Text = text.Length > MaxToolTipLength ? text.Substring(0, MaxToolTipLength) : text;
             }
-        }
-
-        private void UpdateVisibility()
-        {
-            _notifyIcon.Visible = Icon != null && Visibility == Visibility.Visible;
         }
 
         private void OnNotifyIconMouseUp(object sender, Forms.MouseEventArgs e)
@@ -232,17 +223,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
 
         private static Forms.ToolTipIcon ToToolTipIcon(BalloonIcon symbol)
         {
-            switch (symbol)
-            {
-                case BalloonIcon.Info:
-                    return Forms.ToolTipIcon.Info;
-                case BalloonIcon.Warning:
-                    return Forms.ToolTipIcon.Warning;
-                case BalloonIcon.Error:
-                    return Forms.ToolTipIcon.Error;
-                default:
-                    return Forms.ToolTipIcon.None;
-            }
+            return symbol == BalloonIcon.Info ? Forms.ToolTipIcon.Info : Forms.ToolTipIcon.Error;
         }
 
         [DllImport("user32.dll")]

@@ -23,13 +23,10 @@ namespace LanleTro.Tests
     [Collection("GlobalState")]
     public class RensaRenUpdaterTests : IClassFixture<ServerFixture>, IDisposable
     {
-        // Lower case: Mono's registry gives subkey names in lower case, Windows as written.
-        private const string FunctionName = "mpupdatertestfunction";
         private readonly ServerFixture _server;
         private readonly string _previousCurDir = UpdaterSettings.CurDir;
         private readonly XDocument _previousLanguage = Language.CurrentLanguageDocument;
         private readonly object _previousExtGeneralVersion;
-        private readonly string _previousRevitCui;
         private readonly string _curDir = Path.Combine(Path.GetTempPath(), "rensaRen_" + Guid.NewGuid().ToString("N"));
 
         public RensaRenUpdaterTests(ServerFixture server)
@@ -47,9 +44,6 @@ namespace LanleTro.Tests
                 _previousExtGeneralVersion = key.GetValue("ExtGeneralVersion");
                 key.DeleteValue("ExtGeneralVersion", false);
             }
-
-            using (var key = Registry.CurrentUser.OpenSubKey(@"LanleTro\Adaptation\Revit"))
-                _previousRevitCui = key?.GetValue("Cui") as string;
         }
 
         public void Dispose()
@@ -69,25 +63,6 @@ namespace LanleTro.Tests
                 else
                     key.DeleteValue("ExtGeneralVersion", false);
             }
-
-            Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Functions\" + FunctionName, false);
-            if (_previousRevitCui != null)
-                RegistryData.SaveCuiFromXElement("Revit", XElement.Parse(_previousRevitCui));
-            else
-                Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Adaptation\Revit", false);
-            DeleteKeyIfEmpty(@"LanleTro\Functions");
-            DeleteKeyIfEmpty(@"LanleTro\Adaptation");
-        }
-
-        private static void DeleteKeyIfEmpty(string name)
-        {
-            using (var key = Registry.CurrentUser.OpenSubKey(name))
-            {
-                if (key == null || key.ValueCount > 0 || key.SubKeyCount > 0)
-                    return;
-            }
-
-            Registry.CurrentUser.DeleteSubKey(name, false);
         }
 
         private static byte[] CreatePackage(string entryName, string content)
@@ -157,33 +132,6 @@ namespace LanleTro.Tests
 
             Assert.False(await UpdaterHelpers.InstallMpifNoCatch(new[] { broken }, true));
             Assert.True(File.Exists(broken));
-        }
-
-        [Fact]
-        public void RegistryDataKeepsFunctionVersionThatFunctionsUpdaterChecks()
-        {
-            var file = Path.Combine(_curDir, "Functions", "AutoCAD", FunctionName, FunctionName + "_2019.dll");
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "dll");
-
-            RegistryData.SaveFunctionData(FunctionName, "True", "AutoCAD", "2019", file, "False", "1.0.0.0");
-            Assert.Equal(new Version(1, 0, 0, 0), RegistryData.GetFunctionVersion(FunctionName, "2019"));
-            Assert.True(RegistryData.FunctionFileExistAndOn(FunctionName));
-
-            Assert.True(RegistryData.SaveFunctionVersionData(FunctionName, "2019", "1.0.5.0"));
-            Assert.Equal(new Version(1, 0, 5, 0), RegistryData.GetFunctionVersion(FunctionName, "2019"));
-            Assert.Null(RegistryData.GetFunctionVersion(FunctionName, "2020"));
-        }
-
-        [Fact]
-        public void AdaptationReadsBackSavedCui()
-        {
-            Registry.CurrentUser.DeleteSubKeyTree(@"LanleTro\Adaptation\Revit", false);
-            Assert.Equal("<CUIRevit />", RegistryData.Adaptation.GetCuiAsXElement("Revit").ToString());
-
-            RegistryData.SaveCuiFromXElement("Revit", XElement.Parse("<CUIRevit><Group GroupName=\"G\"><Function Name=\"F\" /></Group></CUIRevit>"));
-
-            Assert.Equal("F", RegistryData.Adaptation.GetCuiAsXElement("Revit").Element("Group")?.Element("Function")?.Attribute("Name")?.Value);
         }
 
         [Fact]

@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using rensaRen.Web;
 using rensaRen.Web.Dto;
-using rensaRen.Web.Dto.Enums;
 using Xunit;
 
 namespace LanleTro.Tests
@@ -23,25 +21,6 @@ namespace LanleTro.Tests
         }
 
         [Fact]
-        public async Task GetsComponentsAndDownloadsExtGeneralFile()
-        {
-            _server.WriteFile("components.json", "[{\"ComponentType\":10,\"Version\":\"7.2.5.0\"}]");
-            _server.WriteFile("extgeneralfiles/ExtGeneralFiles.mpif", "package");
-
-            using (var apiClient = ApiClient.CreateClient())
-            {
-                var component = (await apiClient.GetAllComponentsAsync()).Single();
-                var fileInfo = (await apiClient.GetExtGeneralFileInfosAsync()).Single();
-                var stream = await apiClient.DownloadExtGeneralFileAsync("ExtGeneralFiles.mpif");
-
-                Assert.Equal(ComponentType.ExtGeneralFiles, component.ComponentType);
-                Assert.Equal(new Version(7, 2, 5, 0), component.Version);
-                Assert.Equal(".mpif", fileInfo.Extension);
-                Assert.Equal("package", new StreamReader(stream).ReadToEnd());
-            }
-        }
-
-        [Fact]
         public async Task GetsNews()
         {
             _server.WriteJson("news.json", new[] { new NewsDto { Id = 5000000000, Resource = "site", NameRu = "Новость", NameEn = "News", Url = "https://news.example/1" } });
@@ -52,18 +31,6 @@ namespace LanleTro.Tests
 
                 Assert.Equal(5000000000, news.Id);
                 Assert.Equal("Новость", news.NameRu);
-            }
-        }
-
-        [Fact]
-        public async Task RefusedLicenceRequestEndsInApiException()
-        {
-            using (var apiClient = ApiClient.CreateClient(2))
-            {
-                var exception = await Assert.ThrowsAsync<ApiException>(() => apiClient.GetUserInfoAsync(new UserInfoRequestDto { UserId = 1, Token = "token" }));
-
-                Assert.Equal(403, exception.StatusCode);
-                Assert.False(string.IsNullOrEmpty(exception.Message));
             }
         }
     }

@@ -9,7 +9,7 @@ namespace LanleTroAPI.Windows
         public UserInfoWindow()
         {
             InitializeComponent();
-            rensaRen.Xaml.LanguageProvider.SetLanguageProviderForWindow(this);
+            rensaRen.Language.SetLanguageProviderForWindow(this);
         }
     }
 }

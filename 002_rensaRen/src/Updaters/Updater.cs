@@ -82,8 +82,14 @@ namespace rensaRen.Updaters
                     if (!string.IsNullOrEmpty(resultMessage) && DependencyAppsWorkStatus.IsAnyOpen())
                         UpdaterHelpers.UpdateAfterClosing = true;
 
+                    // Окно сообщения - при проверке по щелчку или при важных обновлениях, иначе - всплывающее сообщение
                     if (!string.IsNullOrEmpty(resultMessage))
-                        MessageBox.Show(resultMessage, "LanleTro", MessageBoxButton.OK, MessageBoxImage.Information);
+                    {
+                        if (byClick || updateMessage.HasImportantUpdates)
+                            MessageBox.Show(resultMessage, "LanleTro", MessageBoxButton.OK, MessageBoxImage.Information);
+                        else
+                            App.NotifyIcon.ShowBalloonTip("LanleTro", resultMessage, BalloonIcon.Info);
+                    }
 
                     if (errors.Any())
                     {

@@ -12,7 +12,7 @@ namespace rensaRen.Xaml
         public NewFunctions()
         {
             InitializeComponent();
-            LanguageProvider.SetLanguageProviderForWindow(this);
+            rensaRen.Language.SetLanguageProviderForWindow(this);
         }
 
         /// <summary>

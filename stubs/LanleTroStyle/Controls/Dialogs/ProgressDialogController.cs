@@ -83,14 +83,12 @@ namespace LanleTroStyle.Controls.Dialogs
         /// <summary>The value of an empty progress bar.</summary>
         public double Minimum
         {
-            get => Invoke(() => _progressBar.Minimum);
             set => Invoke(() => _progressBar.Minimum = value);
         }
 
         /// <summary>The value of a full progress bar.</summary>
         public double Maximum
         {
-            get => Invoke(() => _progressBar.Maximum);
             set => Invoke(() => _progressBar.Maximum = value);
         }
 
