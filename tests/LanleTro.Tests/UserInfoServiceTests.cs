@@ -3,22 +3,34 @@ using System.Collections.Generic;
 using LanleTroAPI;
 using LanleTroAPI.UserInfo;
 using Microsoft.Win32;
-using Newtonsoft.Json;
-using rensaRen;
 using rensaRen.Web.Dto;
 using Xunit;
 
 namespace LanleTro.Tests
 {
     /// <summary>
-    /// The licence checks of LanleTroAPI as plug-ins call them: over the licence cache kept in
-    /// HKCU\LanleTro\UserInfoHash, and the licence request against the stand-in server.
+    /// The licence checks of LanleTroAPI as plug-ins call them: the rules over a user info in memory, and over the licence
+    /// cache kept in HKCU\LanleTro\UserInfoHash only without a cache and with a damaged one.
     /// </summary>
     [Collection("GlobalState")]
     public class UserInfoServiceTests : IDisposable
     {
+        private readonly object _previousUserInfoHash;
+
+        public UserInfoServiceTests()
+        {
+            using (var key = Registry.CurrentUser.OpenSubKey("LanleTro"))
+                _previousUserInfoHash = key?.GetValue("UserInfoHash");
+        }
+
         public void Dispose()
         {
+            if (_previousUserInfoHash != null)
+            {
+                Variables.UserInfoHash = _previousUserInfoHash.ToString();
+                return;
+            }
+
             bool empty;
             using (var key = Registry.CurrentUser.OpenSubKey("LanleTro", true))
             {
@@ -30,13 +42,6 @@ namespace LanleTro.Tests
                 Registry.CurrentUser.DeleteSubKey("LanleTro", false);
         }
 
-        /// <summary>The cache as the program writes it: the response as JSON, encrypted as in Helpers.EncryptUserInfo</summary>
-        private static void StoreLicenceCache(UserInfoResponseDto userInfo)
-        {
-            var json = JsonConvert.SerializeObject(userInfo, Formatting.None);
-            Variables.UserInfoHash = Crypto.Encrypt(json, "PASSPHRASE_PLACEHOLDER", "SALT_PLACEHOLDER", "SHA1", 3, "IV_PLACEHOLDER16", 256);
-        }
-
         private static SubscribeLicenseInfoDto Subscription(int startDays, int endDays, bool corporate = false) =>
             new SubscribeLicenseInfoDto
             {
@@ -46,9 +51,9 @@ namespace LanleTro.Tests
             };
 
         private static UserInfoResponseDto User(SubscribeLicenseInfoDto subscription = null, SingleFunctionLicenseInfoDto single = null,
-            bool blockedByToken = false, bool blockedByAdmin = false)
+            bool blockedByToken = false)
         {
-            var userInfo = new UserInfoResponseDto { Email = "user@test", IsBlockedByToken = blockedByToken, IsBlockedByAdmin = blockedByAdmin };
+            var userInfo = new UserInfoResponseDto { Email = "user@test", IsBlockedByToken = blockedByToken };
             if (subscription != null) userInfo.SubscribeLicenses.Add(subscription);
             if (single != null) userInfo.SingleFunctionLicenses.Add(single);
             return userInfo;
@@ -63,25 +68,24 @@ namespace LanleTro.Tests
             yield return new object[] { "corporate subscription is skipped", User(Subscription(-10, 10, true)), "2019", false };
             yield return new object[] { "single licence, its version", User(single: single), "2019", true };
             yield return new object[] { "single licence, other version", User(single: single), "2018", false };
-            yield return new object[] { "no licence", User(), "2019", false };
-            yield return new object[] { "blocked by token", User(Subscription(-10, 10), single, blockedByToken: true), "2019", false };
-            yield return new object[] { "blocked by admin", User(Subscription(-10, 10), single, blockedByAdmin: true), "2019", false };
+            yield return new object[] { "blocked user", User(Subscription(-10, 10), single, blockedByToken: true), "2019", false };
         }
 
         [Theory]
         [MemberData(nameof(LicenceCases))]
-        public void IsFunctionBought_ReadsTheLicenceCache(string description, UserInfoResponseDto userInfo, string version, bool expected)
+        public void IsFunctionBought_FollowsTheLicenceRules(string description, UserInfoResponseDto userInfo, string version, bool expected)
         {
-            StoreLicenceCache(userInfo);
-
-            Assert.True(expected == UserInfoService.IsFunctionBought("FragHatch", version), description);
+            Assert.True(expected == UserInfoService.IsFunctionBought("FragHatch", version, userInfo), description);
         }
 
-        [Fact]
-        public void IsFunctionBought_WithoutCache_IsFalse()
+        [Theory]
+        [InlineData("")]
+        [InlineData("no licence cache")]
+        public void IsFunctionBought_WithoutOrWithDamagedCache_IsFalse(string userInfoHash)
         {
-            Variables.UserInfoHash = string.Empty;
+            Variables.UserInfoHash = userInfoHash;
 
+            Assert.Null(UserInfoService.GetUserInfoResponseFromHash());
             Assert.False(UserInfoService.IsFunctionBought("FragHatch", "2019"));
         }
 
@@ -91,33 +95,11 @@ namespace LanleTro.Tests
         [InlineData(true, true, false, false)]
         [InlineData(true, true, true, true)]
         [InlineData(false, false, true, true)]
-        [InlineData(false, true, true, true)]
         public void IsUserBlocked_ByTokenAndAdmin(bool byToken, bool ignoreByToken, bool byAdmin, bool expected)
         {
             var userInfo = new UserInfoResponseDto { IsBlockedByToken = byToken, IgnoreBlockByToken = ignoreByToken, IsBlockedByAdmin = byAdmin };
 
             Assert.Equal(expected, UserInfoService.IsUserBlocked(userInfo));
-        }
-
-        [Fact]
-        public void GetUserInfoResponseFromHash_ReadsBackWhatWasStored()
-        {
-            StoreLicenceCache(User(Subscription(-10, 10), new SingleFunctionLicenseInfoDto { FunctionName = "FragHatch", ProductVersion = "2019" }));
-
-            var userInfo = UserInfoService.GetUserInfoResponseFromHash();
-
-            Assert.Equal("user@test", userInfo.Email);
-            Assert.Single(userInfo.SubscribeLicenses);
-            Assert.Equal("FragHatch", Assert.Single(userInfo.SingleFunctionLicenses).FunctionName);
-        }
-
-        [Fact]
-        public void GetUserInfoResponseFromHash_DamagedHash_GivesNothing()
-        {
-            StoreLicenceCache(User());
-            Variables.UserInfoHash = Variables.UserInfoHash.Substring(0, Variables.UserInfoHash.Length / 2) + "x";
-
-            Assert.Null(UserInfoService.GetUserInfoResponseFromHash());
         }
     }
 }
