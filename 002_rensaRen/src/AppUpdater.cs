@@ -65,7 +65,7 @@ namespace rensaRen
                 foreach (var file in Directory.GetFiles(Path.Combine(UpdaterSettings.CurDir, "Extensions"), "*.dll", SearchOption.TopDirectoryOnly))
                 {
                     var fi = new FileInfo(file);
-                    if (fi.Name.Contains("LanleTro_") & !fi.Name.Contains("LanleTro_Revit_"))
+                    if (fi.Name.Contains("LanleTro_") & !fi.Name.Contains("LanleTro_Revit_") & !fi.Name.Contains("LanleTro_Renga"))
                     {
                         curExtDllsFileName = file;
                         break;
@@ -369,9 +369,9 @@ namespace rensaRen
                                 {
                                     if (item.Name.Equals("Configurator"))
                                         errors.Add(UpdateErrors.ConfiguratorErrorDownload);
-                                    if (item.Name.Equals("ExtDlls"))
+                                    if (item.Name.Equals("ExtDlls") || item.Name.Equals("ExtRevitDlls"))
                                         errors.Add(UpdateErrors.ExtDllsErrorDownload);
-                                    if (item.Name.Equals("Data"))
+                                    if (item.Name.Equals("Data") || item.Name.Equals("DwgBase"))
                                         errors.Add(UpdateErrors.DataErrorDownload);
                                 }
                             }

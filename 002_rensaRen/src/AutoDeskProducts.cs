@@ -41,23 +41,23 @@ namespace rensaRen
             {
                 AutodeskProducts = new List<AutoDeskProduct>();
 
-                var autodeskSoft = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk");
+                using var autodeskSoft = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Autodesk");
                 
                 // AutoCAD ==========================================================================================
-                var regKeyAutoCad = autodeskSoft?.OpenSubKey("AutoCAD");
+                using var regKeyAutoCad = autodeskSoft?.OpenSubKey("AutoCAD");
                 if (regKeyAutoCad != null)
                     foreach (var cad in regKeyAutoCad.GetSubKeyNames())
                     {
                         if (SupportedCads.Contains(cad))
                         {
                             var a = new AutoDeskProduct(cad, string.Empty, TypeOfAutoDeskProduct.AutoCAD);
-                            var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
+                            using var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
                             if (keyOfCad != null)
                             {
                                 foreach (var sversion in keyOfCad.GetSubKeyNames())
                                 if (sversion.Contains("ACAD"))
                                 {
-                                    var keyOfAcad = keyOfCad.OpenSubKey(sversion);
+                                    using var keyOfAcad = keyOfCad.OpenSubKey(sversion);
                                     if (keyOfAcad != null)
                                     {
                                         var productName = keyOfAcad.GetValue("ProductName", string.Empty) as string;
@@ -91,20 +91,20 @@ namespace rensaRen
                     }
 
                 // Revit ============================================================================================
-                var regKeyRevit = autodeskSoft?.OpenSubKey("Revit");
+                using var regKeyRevit = autodeskSoft?.OpenSubKey("Revit");
                 if (regKeyRevit != null)
                     foreach (var revit in regKeyRevit.GetSubKeyNames())
                     {
                         if (SupportedRevits.Contains(revit))
                         {
                             var a = new AutoDeskProduct(string.Empty, revit, TypeOfAutoDeskProduct.Revit);
-                            var folderKeyRevit = regKeyRevit.OpenSubKey(revit);
+                            using var folderKeyRevit = regKeyRevit.OpenSubKey(revit);
                             if (folderKeyRevit != null)
                             {
                                 foreach (var sVersion in folderKeyRevit.GetSubKeyNames())
                                     if(sVersion.Contains("REVIT"))
                                     {
-                                        var keyRevit = folderKeyRevit.OpenSubKey(sVersion);
+                                        using var keyRevit = folderKeyRevit.OpenSubKey(sVersion);
 
                                         var productName = keyRevit?.GetValue("ProductName", string.Empty) as string;
                                         if (!string.IsNullOrEmpty(productName))
@@ -140,13 +140,13 @@ namespace rensaRen
             regPath = string.Empty;
 			try
 			{
-                var regKeyAutoCad = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Autodesk\AutoCAD");
+                using var regKeyAutoCad = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Autodesk\AutoCAD");
 			    if (regKeyAutoCad == null) return false;
 			    foreach (var cad in regKeyAutoCad.GetSubKeyNames())
 			    {
 			        if (!cad.Equals(internalVersion))
 			            continue;
-			        var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
+			        using var keyOfCad = regKeyAutoCad.OpenSubKey(cad);
                     if (keyOfCad == null) continue;
 			        foreach (var sversion in keyOfCad.GetSubKeyNames())
 			        {
@@ -160,7 +160,7 @@ namespace rensaRen
 			                var keyApp = keyOfAcad.OpenSubKey("Applications");
 			                using (keyApp)
 			                {
-			                    var appMp = keyApp?.OpenSubKey("LanleTro");
+			                    using var appMp = keyApp?.OpenSubKey("LanleTro");
 			                    if (appMp == null) return false;
 			                    if (!appMp.GetValue("FIRSTLAUNCH").Equals("True")) return false;
 			                    if (!appMp.GetValue("DESCRIPTION").Equals("LanleTro")) return false;

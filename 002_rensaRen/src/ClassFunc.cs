@@ -128,24 +128,22 @@ namespace rensaRen
                                     {
                                         if (newsNode.Attributes != null)
                                         {
-                                            // A missing StartDate, EndDate, Id, Resource or Uri
-                                            // attribute makes the indexer return null and the
-                                            // Value access throws; the catch below then reports it
-                                            // and the loop ends for good.
-                                            if (DateTime.TryParse(newsNode.Attributes["StartDate"].Value, out DateTime startDate) &&
-                                                DateTime.TryParse(newsNode.Attributes["EndDate"].Value, out DateTime endDate))
+                                            // An entry without a StartDate, EndDate, Id, Resource or
+                                            // Uri attribute is skipped.
+                                            if (DateTime.TryParse(newsNode.Attributes["StartDate"]?.Value, out DateTime startDate) &&
+                                                DateTime.TryParse(newsNode.Attributes["EndDate"]?.Value, out DateTime endDate))
                                             {
                                                 // Both bounds are inclusive and compared in local
                                                 // time.
                                                 if (DateTime.Now >= startDate && DateTime.Now <= endDate)
                                                 {
-                                                    var newsId = newsNode.Attributes["Id"].Value;
+                                                    var newsId = newsNode.Attributes["Id"]?.Value;
                                                     if (!string.IsNullOrEmpty(newsId))
                                                     {
                                                         if (!thisUserNewsIds.Contains(newsId))
                                                         {
-                                                            var newsResource = newsNode.Attributes["Resource"].Value;
-                                                            if (!string.IsNullOrEmpty(newsResource))
+                                                            var newsResource = newsNode.Attributes["Resource"]?.Value;
+                                                            if (!string.IsNullOrEmpty(newsResource) && newsNode.Attributes["Uri"] != null)
                                                             {
                                                                 // Only "site" and "vk" are shown; any other Resource
                                                                 // value is skipped without a balloon.
@@ -158,8 +156,8 @@ namespace rensaRen
                                                                         // the English one.
                                                                         var newsOnSite = new Xaml.News.NewsOnSite(
                                                                             Language.RusWebLanguages.Contains(Language.CurrentLanguageName)
-                                                                                ? newsNode.Attributes["Name"].Value
-                                                                                : newsNode.Attributes["NameEn"].Value,
+                                                                                ? newsNode.Attributes["Name"]?.Value
+                                                                                : newsNode.Attributes["NameEn"]?.Value,
                                                                             newsId,
                                                                             newsNode.Attributes["Uri"].Value);
                                                                         App.NotifyIcon.ShowCustomBalloon(newsOnSite, System.Windows.Controls.Primitives.PopupAnimation.None, null);

@@ -114,19 +114,19 @@ namespace rensaRen
                             using (var smtp = new SmtpClient(mailData.Host, mailData.Port))
                             {
                                 smtp.Credentials = new NetworkCredential(mailData.UserName, mailData.Password);
-                                smtp.EnableSsl = false;
+                                smtp.EnableSsl = true;
                                 await smtp.SendMailAsync(m).ConfigureAwait(true);
                             }
                         }
                     }
                 }
                 StringBuilder.Clear();
+                _hasException = false;
             }
             catch
             {
-                // ignore
+                // ignore: the log is kept for the next SendLog
             }
-            _hasException = false;
         }
         private static void AddInnerExceptions(Exception exception)
         {

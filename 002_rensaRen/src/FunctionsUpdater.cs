@@ -48,13 +48,14 @@ namespace rensaRen
                     foreach (var file in Directory.GetFiles(Path.Combine(cDir, "Functions"), "*.dll", SearchOption.AllDirectories))
                     {
                         if (file.ToLower().Contains(fUpd.Name.ToLower()) && file.ToLower().Contains(externalsVersion))
-                            if (System.Diagnostics.FileVersionInfo.GetVersionInfo(file).ProductName.Equals("LanleTro"))
+                            if ("LanleTro".Equals(System.Diagnostics.FileVersionInfo.GetVersionInfo(file).ProductName))
                             {
                                 // Если текущая версия приложения ниже, чем указанная на странице, то создаем эелемент
                                 var curInstalledVersion = Version.Parse(System.Diagnostics.FileVersionInfo.GetVersionInfo(file).ProductVersion);
                                 if (curInstalledVersion < fUpd.Version)
                                 {
                                     _funcUpdateList.Add(fUpd);
+                                    break;
                                 }
                             }
                     }

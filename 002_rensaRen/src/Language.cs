@@ -72,12 +72,12 @@ namespace rensaRen
                     }
                     var nameAttr = element.Attribute("Name");
                     var verAttr = element.Attribute("Version");
-                    if (nameAttr == null || verAttr == null) continue;
+                    if (nameAttr == null || verAttr == null || !Version.TryParse(verAttr.Value, out var version)) continue;
                     localLang.Add(new LocalLang
                     {
                         Name = nameAttr.Value,
                         File = localFile,
-                        Version = Version.Parse(verAttr.Value)
+                        Version = version
                     });
                     hasAnyLocalFiles = true;
                 }
@@ -223,7 +223,7 @@ namespace rensaRen
         public static string GetFunctionLocalName(string funcName, string defaultLName)
         {
             var element = CurrentLanguageDocument.Element("LanleTro")?.Element(funcName);
-            return element != null ? element.Attribute("LocalName")?.Value.ReplaceSymbols() : defaultLName;
+            return element?.Attribute("LocalName")?.Value.ReplaceSymbols() ?? defaultLName;
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace rensaRen
         public static string GetFunctionShortDescrition(string funcName, string defDescription)
         {
             var element = CurrentLanguageDocument.Element("LanleTro")?.Element(funcName);
-            return element != null ? element.Attribute("Description")?.Value.ReplaceSymbols() : defDescription;
+            return element?.Attribute("Description")?.Value.ReplaceSymbols() ?? defDescription;
         }
 
         private static string ReplaceSymbols(this string item)

@@ -102,6 +102,7 @@ namespace rensaRen
                 {
                     TbProgress = {Text = Language.GetItem(_langItem,"p1")}
                 };
+                updateForm.Show();
                 // Refresh window
                 updateForm.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Render, new Action(delegate { }));
 
@@ -121,6 +122,7 @@ namespace rensaRen
                         {
                             if (Directory.Exists(Path.Combine(UpdaterSettings.CurDir, "Temp")))
                                 Directory.Delete(Path.Combine(UpdaterSettings.CurDir, "Temp"), true);
+                            throw;
                         }
                     }
 
@@ -138,6 +140,7 @@ namespace rensaRen
             {
                 if (Directory.Exists(Path.Combine(UpdaterSettings.CurDir, "Temp")))
                     Directory.Delete(Path.Combine(UpdaterSettings.CurDir, "Temp"), true);
+                throw;
             }
             finally
             {

@@ -171,17 +171,15 @@ namespace rensaRen.Updaters
                                         }
                                         catch (Exception e)
                                         {
-                                            // Only Configurator, ExtDlls and Data map to a
-                                            // specific download error; ExtRevitDlls, ExtRengaDlls
-                                            // and DwgBase failures are reported only through
-                                            // AppMetrica and the log.
+                                            // The extension DLLs of every product map to the
+                                            // ExtDlls download error, DwgBase to the Data one.
                                             if (app.Name.Equals("Configurator"))
                                                 _errors.Add(UpdateMessages.UpdateErrors.ConfiguratorErrorDownload);
 
-                                            if (app.Name.Equals("ExtDlls"))
+                                            if (app.Name.Equals("ExtDlls") || app.Name.Equals("ExtRevitDlls") || app.Name.Equals("ExtRengaDlls"))
                                                 _errors.Add(UpdateMessages.UpdateErrors.ExtDllsErrorDownload);
 
-                                            if (app.Name.Equals("Data"))
+                                            if (app.Name.Equals("Data") || app.Name.Equals("DwgBase"))
                                                 _errors.Add(UpdateMessages.UpdateErrors.DataErrorDownload);
 
                                             // Send error to Yandex AppMetrica and log
@@ -532,10 +530,9 @@ namespace rensaRen.Updaters
                     {
                         var fileInfo = new FileInfo(dllFile);
                         // Non-short-circuit & evaluates both sides, same result as && here. The
-                        // filter excludes Revit DLLs but not LanleTro_Renga*, so the first DLL
-                        // found may be the Renga one and its version used for AutoCAD.
+                        // filter excludes the Revit and Renga DLLs, so only an AutoCAD one is found.
                         if (fileInfo.Name.Contains("LanleTro_") &
-                            !fileInfo.Name.Contains("LanleTro_Revit_"))
+                            !fileInfo.Name.Contains("LanleTro_Revit_") & !fileInfo.Name.Contains("LanleTro_Renga"))
                         {
                             installedDllFile = dllFile;
                             break;

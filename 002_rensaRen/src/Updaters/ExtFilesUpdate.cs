@@ -63,6 +63,7 @@ namespace rensaRen.Updaters
 
                     if (stream != null)
                     {
+                        using (stream)
                         using (var fileStream = new FileStream(mpifFileName, FileMode.Create))
                         {
                             // The download may already have been read to its end, so it is rewound
@@ -72,9 +73,9 @@ namespace rensaRen.Updaters
                         }
                     }
 
-                    // If the download returned null, a package left by an earlier run is installed
-                    // here instead.
-                    if (File.Exists(mpifFileName))
+                    // Only a package downloaded in this run is installed: one left by an earlier run
+                    // may be older than the version recorded below.
+                    if (stream != null && File.Exists(mpifFileName))
                     {
                         if (await UpdaterHelpers.InstallMpifNoCatch(new[] { mpifFileName }, false, true, null))
                         {

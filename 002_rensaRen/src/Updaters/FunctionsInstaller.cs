@@ -75,7 +75,7 @@ namespace rensaRen.Updaters
                     {
                         foreach (var func in functionsSubKey.GetSubKeyNames())
                         {
-                            var funcSubKey = functionsSubKey.OpenSubKey(func);
+                            using var funcSubKey = functionsSubKey.OpenSubKey(func);
                             if (funcSubKey == null)
                                 continue;
 
@@ -86,7 +86,7 @@ namespace rensaRen.Updaters
                             {
                                 foreach (var version in funcSubKey.GetSubKeyNames())
                                 {
-                                    var funcVersionSubKey = funcSubKey.OpenSubKey(version);
+                                    using var funcVersionSubKey = funcSubKey.OpenSubKey(version);
                                     if (funcVersionSubKey == null)
                                         continue;
 

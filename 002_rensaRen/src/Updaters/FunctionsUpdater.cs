@@ -85,6 +85,7 @@ namespace rensaRen.Updaters
                                         _funcUpdateList.Add(updFunc);
                                         if (UpdaterHelpers.IsImportantUpdate(updFunc.Version, locFuncVers))
                                             _updateMessage.HasImportantUpdates = true;
+                                        break;
                                     }
                                     // try check by registry
                                     else if (NeedUpdateByRegistryCheck(updFunc.Name, updFunc.AvailProductExternalVersion, updFunc.Version, out var localVersion))
@@ -92,6 +93,7 @@ namespace rensaRen.Updaters
                                         _funcUpdateList.Add(updFunc);
                                         if (UpdaterHelpers.IsImportantUpdate(updFunc.Version, localVersion))
                                             _updateMessage.HasImportantUpdates = true;
+                                        break;
                                     }
                                 }
                             }
@@ -124,6 +126,7 @@ namespace rensaRen.Updaters
                                     _funcUpdateList.Add(updFunc);
                                     if (UpdaterHelpers.IsImportantUpdate(updFunc.Version, locFuncVers))
                                         _updateMessage.HasImportantUpdates = true;
+                                    break;
                                 }
                                 // try check by registry
                                 else if (NeedUpdateByRegistryCheck(updFunc.Name, updFunc.AvailProductExternalVersion, updFunc.Version, out var localVersion))
@@ -131,6 +134,7 @@ namespace rensaRen.Updaters
                                     _funcUpdateList.Add(updFunc);
                                     if (UpdaterHelpers.IsImportantUpdate(updFunc.Version, localVersion))
                                         _updateMessage.HasImportantUpdates = true;
+                                    break;
                                 }
                             }
                         }

@@ -101,9 +101,9 @@ namespace rensaRen.Updaters
         {
             // Проверка обновления модуля
             var updaterLastUpdate = components.FirstOrDefault(c => c.ComponentType == ComponentType.AutoUpdater);
+            _appUpdatesList = new List<UpdaterUpdateItem>();
             if (updaterLastUpdate != null)
             {
-                _appUpdatesList = new List<UpdaterUpdateItem>();
 
                 var updaterVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 if (updaterLastUpdate.Version > updaterVersion)
@@ -160,6 +160,7 @@ namespace rensaRen.Updaters
                         {
                             if (Directory.Exists(tempFolder))
                                 Directory.Delete(tempFolder, true);
+                            throw;
                         }
                     }
 
@@ -176,6 +177,7 @@ namespace rensaRen.Updaters
             {
                 if (Directory.Exists(Path.Combine(UpdaterSettings.CurDir, "Temp")))
                     Directory.Delete(Path.Combine(UpdaterSettings.CurDir, "Temp"), true);
+                throw;
             }
             finally
             {
