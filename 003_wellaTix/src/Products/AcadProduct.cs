@@ -75,7 +75,7 @@ namespace wellaTix.Products
             {
                 // Opened read-only; only the sub-version key is opened writable, because only its
                 // subtree is modified.
-                var autoDeskKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD");
+                using var autoDeskKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Autodesk\\AutoCAD");
                 if (autoDeskKey == null)
                     return;
                 foreach (string autoDeskSubKeyName in autoDeskKey.GetSubKeyNames())
@@ -85,7 +85,7 @@ namespace wellaTix.Products
                     if (!autoDeskSubKeyName.Equals(InternalVersion))
                         continue;
 
-                    var internalVersionKey = autoDeskKey.OpenSubKey(autoDeskSubKeyName);
+                    using var internalVersionKey = autoDeskKey.OpenSubKey(autoDeskSubKeyName);
                     // InternalVersion key
                     if (internalVersionKey != null)
                     {
