@@ -42,7 +42,7 @@ namespace updHelper
         if (InstallFunctionsNoCatch(files))
         {
           string infoFilePath = Path.Combine(CurDir, "updMsg.txt");
-          File.Create(infoFilePath);
+          File.Create(infoFilePath).Dispose();
           Directory.Delete(Path.Combine(CurDir, "Temp"), true);
         }
       }
