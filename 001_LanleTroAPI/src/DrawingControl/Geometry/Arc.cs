@@ -1038,9 +1038,9 @@ namespace LanleTroAPI.DrawingControl.Geometry
 
             // Starting from the quadrant of the point relative to the center, the borders are
             // listed in the order the sweep meets the left, top, right and bottom extremes. A
-            // point lying exactly on either axis through the center matches no branch and gives an
-            // empty list, so no clamping happens.
-            if (MathUtils.DGT(firstPnt.X, centerPnt.X) && MathUtils.DGT(firstPnt.Y, centerPnt.Y))
+            // point lying on an axis through the center goes with the upper right or the lower
+            // left quadrant, whose orders hold for it too.
+            if (MathUtils.DGE(firstPnt.X, centerPnt.X) && MathUtils.DGE(firstPnt.Y, centerPnt.Y))
             {
                 if (SweepDirection.Clockwise == sd)
                 {
@@ -1074,7 +1074,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                     lst.Add(eCheckBorder.eTop);
                 }
             }
-            else if (MathUtils.DLT(firstPnt.X, centerPnt.X) && MathUtils.DLT(firstPnt.Y, centerPnt.Y))
+            else if (MathUtils.DLE(firstPnt.X, centerPnt.X) && MathUtils.DLE(firstPnt.Y, centerPnt.Y))
             {
                 if (SweepDirection.Clockwise == sd)
                 {
@@ -1145,6 +1145,11 @@ namespace LanleTroAPI.DrawingControl.Geometry
 
                     // составляем список проверяемых границ
                     List<eCheckBorder> lst = _GetCheckBordersList(m_ThirdPnt, centerPnt, sd);
+                    // Walking from the fixed end in this direction, a border line is first met at
+                    // the crossing ahead: counterclockwise the upper one on the left border, the
+                    // lower one on the right, the right one on the top and the left one at the
+                    // bottom; clockwise the other one each time.
+                    double dSign = (SweepDirection.Counterclockwise == sd) ? 1 : -1;
                     foreach (eCheckBorder checkBorder in lst)
                     {
                         if (eCheckBorder.eLeft == checkBorder)
@@ -1157,11 +1162,10 @@ namespace LanleTroAPI.DrawingControl.Geometry
                             {
                                 double cx = drawingInfo.BotLeftDrawingPoint.X;
                                 // The clamped point is put on the circle where it crosses the
-                                // border line, always taking the positive square-root branch,
-                                // which is the upper crossing. If the border does not cross the
-                                // circle, the root is of a negative number and the coordinates
-                                // become NaN.
-                                double cy = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
+                                // border line. If the border does not cross the circle (the fixed
+                                // end is off the sheet), the root is NaN and the change is refused
+                                // below.
+                                double cy = dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
 
                                 newFirstPnt.X = cx;
                                 newFirstPnt.Y = cy;
@@ -1175,7 +1179,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 (MathUtils.DGT(rightPnt.X, drawingInfo.TopRightDrawingPoint.X)))
                             {
                                 double cx = drawingInfo.TopRightDrawingPoint.X;
-                                double cy = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
+                                double cy = -dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
 
                                 newFirstPnt.X = cx;
                                 newFirstPnt.Y = cy;
@@ -1189,10 +1193,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 MathUtils.DGT(topPnt.Y, drawingInfo.TopRightDrawingPoint.Y))
                             {
                                 double cy = drawingInfo.TopRightDrawingPoint.Y;
-                                // Here the crossing is the one right of the center, using the
-                                // positive root again, with the same NaN result when the border
-                                // misses the circle.
-                                double cx = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
+                                double cx = dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
 
                                 newFirstPnt.X = cx;
                                 newFirstPnt.Y = cy;
@@ -1206,13 +1207,16 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 MathUtils.DLT(botPnt.Y, drawingInfo.BotLeftDrawingPoint.Y))
                             {
                                 double cy = drawingInfo.BotLeftDrawingPoint.Y;
-                                double cx = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
+                                double cx = -dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
 
                                 newFirstPnt.X = cx;
                                 newFirstPnt.Y = cy;
                             }
                         }
                     }
+
+                    if (double.IsNaN(newFirstPnt.X) || double.IsNaN(newFirstPnt.Y))
+                        return false;
                 }
                 else
                 {
@@ -1295,6 +1299,11 @@ namespace LanleTroAPI.DrawingControl.Geometry
                 {
                     // составляем список проверяемых границ
                     List<eCheckBorder> lst = _GetCheckBordersList(m_FirstPnt, centerPnt, sd);
+                    // Walking from the fixed end in this direction, a border line is first met at
+                    // the crossing ahead: counterclockwise the upper one on the left border, the
+                    // lower one on the right, the right one on the top and the left one at the
+                    // bottom; clockwise the other one each time.
+                    double dSign = (SweepDirection.Counterclockwise == sd) ? 1 : -1;
                     foreach (eCheckBorder checkBorder in lst)
                     {
                         if (eCheckBorder.eLeft == checkBorder)
@@ -1306,7 +1315,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 MathUtils.DLT(leftPnt.X, drawingInfo.BotLeftDrawingPoint.X))
                             {
                                 double cx = drawingInfo.BotLeftDrawingPoint.X;
-                                double cy = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
+                                double cy = dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
 
                                 newThirdPnt.X = cx;
                                 newThirdPnt.Y = cy;
@@ -1320,7 +1329,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 (MathUtils.DGT(rightPnt.X, drawingInfo.TopRightDrawingPoint.X)))
                             {
                                 double cx = drawingInfo.TopRightDrawingPoint.X;
-                                double cy = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
+                                double cy = -dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cx - centerPnt.X, 2)) + centerPnt.Y;
 
                                 newThirdPnt.X = cx;
                                 newThirdPnt.Y = cy;
@@ -1334,7 +1343,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 MathUtils.DGT(topPnt.Y, drawingInfo.TopRightDrawingPoint.Y))
                             {
                                 double cy = drawingInfo.TopRightDrawingPoint.Y;
-                                double cx = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
+                                double cx = dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
 
                                 newThirdPnt.X = cx;
                                 newThirdPnt.Y = cy;
@@ -1348,13 +1357,16 @@ namespace LanleTroAPI.DrawingControl.Geometry
                                 MathUtils.DLT(botPnt.Y, drawingInfo.BotLeftDrawingPoint.Y))
                             {
                                 double cy = drawingInfo.BotLeftDrawingPoint.Y;
-                                double cx = Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
+                                double cx = -dSign * Math.Sqrt(Math.Pow(dRadius, 2) - Math.Pow(cy - centerPnt.Y, 2)) + centerPnt.X;
 
                                 newThirdPnt.X = cx;
                                 newThirdPnt.Y = cy;
                             }
                         }
                     }
+
+                    if (double.IsNaN(newThirdPnt.X) || double.IsNaN(newThirdPnt.Y))
+                        return false;
                 }
                 else
                 {
