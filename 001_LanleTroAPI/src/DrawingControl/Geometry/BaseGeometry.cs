@@ -194,9 +194,8 @@ namespace LanleTroAPI.DrawingControl.Geometry {
             }
             else if (PropCanBeSelected == strPropertySystemName) {
                 try {
-                    // Writes the field directly, so unlike the CanBeSelected setter this does not
-                    // clear an existing selection.
-                    _canBeSelected = Convert.ToBoolean(propertyValue);
+                    // Goes through the setter, so turning selection off clears the selected flag.
+                    CanBeSelected = Convert.ToBoolean(propertyValue);
                     return true;
                 }
                 catch {

@@ -650,8 +650,8 @@ namespace LanleTroAPI.DrawingControl.Geometry
                     {
                         // If clamping shortened the radius, the grip point is pulled back onto the
                         // circle so that the relation is taken at a point that really lies on the
-                        // geometry.
-                        if (MathUtils.DNE(this.Radius, radius))
+                        // geometry. A point at the centre has no direction and is taken as it is.
+                        if (MathUtils.DNE(this.Radius, radius) && MathUtils.DGT(radius, 0))
                         {
                             Vector dirVec = val - m_CenterPnt;
                             dirVec.Normalize();

@@ -774,11 +774,10 @@ namespace LanleTroAPI.DrawingControl.Geometry
                     {
                         // When clamping changed the radius, the related point is pulled back onto
                         // the real radius along the same direction before the relation is taken.
-                        if (MathUtils.DNE(RadiusX, measuredLength))
+                        // A point at the centre has no direction and is taken as it is.
+                        if (MathUtils.DNE(RadiusX, measuredLength) && MathUtils.DGT(measuredLength, 0))
                         {
                             Vector v = locPnt - m_CenterPnt;
-                            // A point at the centre gives a zero vector, whose normalisation
-                            // yields NaN components.
                             v.Normalize();
                             locPnt = m_CenterPnt + RadiusX * v;
                         }
@@ -820,7 +819,7 @@ namespace LanleTroAPI.DrawingControl.Geometry
                     _SetRadiusY(measuredLength, drawingInfo);
                     if (bUpdateDependencies)
                     {
-                        if (MathUtils.DNE(RadiusY, measuredLength))
+                        if (MathUtils.DNE(RadiusY, measuredLength) && MathUtils.DGT(measuredLength, 0))
                         {
                             Vector v = locPnt - m_CenterPnt;
                             v.Normalize();
