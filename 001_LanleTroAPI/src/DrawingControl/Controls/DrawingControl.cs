@@ -1252,6 +1252,9 @@ namespace LanleTroAPI.DrawingControl.Controls
             _offsetVector.X = -offsetX;
             _offsetVector.Y = -offsetY;
             _offsetVector.Y *= -1;
+            // A limited sheet is centred again, as SizeChanged did before Loaded; the call returns
+            // at once for an unlimited document.
+            _PlaceLimitedDrawingInTheCenter();
 
             InvalidateVisual();
         }
