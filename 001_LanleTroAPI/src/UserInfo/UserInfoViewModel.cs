@@ -425,6 +425,7 @@ namespace LanleTroAPI.UserInfo
             Variables.UserInfoHash = string.Empty;
             AuthorizationVisibility = Visibility.Visible;
             UserInfoVisibility = Visibility.Collapsed;
+            Authorized = false;
         }
 
         /// <summary>

@@ -289,7 +289,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         // GetLocalFilePath, which rejects names that resolve outside the item's
                         // directory.
                         var newNotesFile = GetLocalFilePath(remoteFile.FileName);
-                        var s = await _client.DownloadUserFile(_pathTree, remoteFile.FileName);
+                        using (var s = await _client.DownloadUserFile(_pathTree, remoteFile.FileName))
                         using (var fileStream = new FileStream(newNotesFile, FileMode.Create))
                         {
                             await s.CopyToAsync(fileStream);
@@ -298,8 +298,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         // it the stored path must point to the new file.
                         UserConfigFile.SetValue("mpNotes", "path", newNotesFile, true);
                     }
-                    // Set to 1 even when no remote notes file was found.
-                    FilesCount = 1;
+                    FilesCount = remoteFile != null ? 1 : 0;
                 }
                 else
                 {
@@ -308,7 +307,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         foreach (var localFileName in _localFileNames)
                         {
                             var file = Path.Combine(_directory, localFileName);
-                            var s = await _client.DownloadUserFile(_pathTree, localFileName);
+                            using (var s = await _client.DownloadUserFile(_pathTree, localFileName))
                             using (var fileStream = new FileStream(file, FileMode.Create))
                             {
                                 await s.CopyToAsync(fileStream);
@@ -320,7 +319,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         foreach (var remoteFileInfo in remoteFiles)
                         {
                             var file = GetLocalFilePath(remoteFileInfo.FileName);
-                            var s = await _client.DownloadUserFile(_pathTree, remoteFileInfo.FileName);
+                            using (var s = await _client.DownloadUserFile(_pathTree, remoteFileInfo.FileName))
                             using (var fileStream = new FileStream(file, FileMode.Create))
                             {
                                 await s.CopyToAsync(fileStream);
@@ -333,7 +332,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         ? _localFileNames.Count(f => File.Exists(Path.Combine(_directory, f)))
                         : remoteFiles.Count;
                 }
-                ExistLocalData = true;
+                ExistLocalData = FilesCount > 0;
                 OnDownloaded?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception exception)
@@ -414,14 +413,14 @@ namespace LanleTroAPI.UserInfo.Backup
                 {
                     foreach (var functionName in regFunctionsSubKey.GetSubKeyNames())
                     {
-                        var functionRegKey = regFunctionsSubKey.OpenSubKey(functionName);
+                        using var functionRegKey = regFunctionsSubKey.OpenSubKey(functionName);
 
                         if (functionRegKey == null) 
                             continue;
 
                         foreach (var productExternalVersionName in functionRegKey.GetSubKeyNames())
                         {
-                            var productRegKey = functionRegKey.OpenSubKey(productExternalVersionName);
+                            using var productRegKey = functionRegKey.OpenSubKey(productExternalVersionName);
                             if (productRegKey == null) 
                                 continue;
 
@@ -590,7 +589,7 @@ namespace LanleTroAPI.UserInfo.Backup
                     if (remoteFile != null)
                     {
                         var newNotesFile = GetLocalFilePath(remoteFile.FileName);
-                        var s = await _client.DownloadUserFile(_pathTree, remoteFile.FileName);
+                        using (var s = await _client.DownloadUserFile(_pathTree, remoteFile.FileName))
                         using (var fileStream = new FileStream(newNotesFile, FileMode.Create))
                         {
                             await s.CopyToAsync(fileStream);
@@ -598,7 +597,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         UserConfigFile.SetValue("mpNotes", "path", newNotesFile, true);
                     }
 
-                    FilesCount = 1;
+                    FilesCount = remoteFile != null ? 1 : 0;
                 }
                 else
                 {
@@ -607,7 +606,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         foreach (var localFileName in _localFileNames)
                         {
                             var file = Path.Combine(_directory, localFileName);
-                            var s = await _client.DownloadUserFile(_pathTree, localFileName);
+                            using (var s = await _client.DownloadUserFile(_pathTree, localFileName))
                             using (var fileStream = new FileStream(file, FileMode.Create))
                             {
                                 await s.CopyToAsync(fileStream);
@@ -619,7 +618,7 @@ namespace LanleTroAPI.UserInfo.Backup
                         foreach (var remoteFileInfo in remoteFiles)
                         {
                             var file = GetLocalFilePath(remoteFileInfo.FileName);
-                            var s = await _client.DownloadUserFile(_pathTree, remoteFileInfo.FileName);
+                            using (var s = await _client.DownloadUserFile(_pathTree, remoteFileInfo.FileName))
                             using (var fileStream = new FileStream(file, FileMode.Create))
                             {
                                 await s.CopyToAsync(fileStream);
@@ -632,7 +631,7 @@ namespace LanleTroAPI.UserInfo.Backup
                 }
 
                 await ParentWindow.ShowMessageAsync(Language.GetItem("LanleTroAPI", "b5"), string.Empty);
-                ExistLocalData = true;
+                ExistLocalData = FilesCount > 0;
                 OnDownloaded?.Invoke(this, EventArgs.Empty);
             }
             catch (Exception exception)
